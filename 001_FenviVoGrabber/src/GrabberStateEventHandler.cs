@@ -1,0 +1,10 @@
+using System;
+using FenviVo.Common;
+
+namespace FenviVo.Grabber
+{
+	/// <summary>
+	/// Event handler for GrabberStateEventArgs.
+	/// </summary>
+	public delegate void GrabberStateEventHandler (Object sender, GrabberStateEventArgs e);
+}
