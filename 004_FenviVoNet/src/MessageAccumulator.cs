@@ -16,6 +16,10 @@ namespace FenviVo.Net
 
 		private int _expectedLength = 0;
 
+		private byte[] _lengthPart = new byte[DATA_LENGTH_PART];
+
+		private int _lengthPos = 0;
+
 		protected IPEndPoint _endpoint = null;
 
 		public event NetEventHandler NetEventHandler;
@@ -25,18 +29,28 @@ namespace FenviVo.Net
 			this._endpoint = endpoint;
 		}
 
+		/// <summary>
+		/// Delivers every message the chunk completes; true when the chunk ends on a message
+		/// boundary, with nothing left pending.
+		/// </summary>
 		public bool Append(byte[] chunk, int index, int length)
 		{
+			bool delivered = false;
 			while (length > 0)
 			{
+				delivered = false;
 				if (this._buffer == null)
 				{
-					if (length - index < DATA_LENGTH_PART) return false;
-					this._expectedLength = System.BitConverter.ToInt32(chunk, index);
+					int part = Math.Min(DATA_LENGTH_PART - this._lengthPos, length);
+					Util.CopyArray(chunk, index, this._lengthPart, this._lengthPos, part);
+					this._lengthPos += part;
+					index += part;
+					length -= part;
+					if (this._lengthPos < DATA_LENGTH_PART) return false;
+					this._lengthPos = 0;
+					this._expectedLength = System.BitConverter.ToInt32(this._lengthPart, 0);
 					if (this._expectedLength < 0)
 						throw new OverflowException(string.Format("invalid message length {0}", this._expectedLength));
-					index += DATA_LENGTH_PART;
-					length -= DATA_LENGTH_PART;
 					this._buffer = new byte[Math.Min(this._expectedLength, Math.Max(length, 0))];
 				}
 				int missing = Math.Min(length, this._expectedLength - this._currentPos);
@@ -56,15 +70,17 @@ namespace FenviVo.Net
 					if (this.NetEventHandler != null) this.NetEventHandler(this, new NetEventArgs(this._buffer, this._endpoint));
 					this._buffer = null;
 					this._currentPos = 0;
-					return true;
+					delivered = true;
 				}
 			}
-			return false;
+			return delivered;
 		}
 
 		public void Reset()
 		{
 			this._buffer = null;
+			this._currentPos = 0;
+			this._lengthPos = 0;
 		}
 
 		public IPEndPoint Endpoint

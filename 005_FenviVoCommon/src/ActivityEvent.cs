@@ -401,7 +401,7 @@ namespace FenviVo.Common
 
 	public class AccountStatusChangedEvent : ActivityEvent
 	{
-		protected eUserAccountStatus	_status = eUserAccountStatus.sValid;
+		protected eUserAccountStatus	_status = eUserAccountStatus.Active;
 
 		public AccountStatusChangedEvent( eOriginatorType producerType, IPEndPoint producerEP, string user, eUserAccountStatus status ) : base( eType.account_status_changed, producerType, producerEP, user )
 		{

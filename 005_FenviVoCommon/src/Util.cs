@@ -1,0 +1,171 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Text;
+using System.Xml;
+
+namespace FenviVo.Generic
+{
+	public class Util
+	{
+		/// <summary>
+		/// Folder of the running program, without a trailing separator.
+		/// </summary>
+		public static string WorkingDir
+		{
+			get { return AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\', '/'); }
+		}
+
+		public static XmlNode GetXmlNode(XmlNode node, string path)
+		{
+			return node.SelectSingleNode(path);
+		}
+
+		public static string GetXmlNodeData(XmlNode node, string path)
+		{
+			return GetXmlNodeData(node, path, "");
+		}
+
+		public static string GetXmlNodeData(XmlNode node, string path, string def)
+		{
+			XmlNode n = (node == null) ? null : node.SelectSingleNode(path);
+			return (n == null) ? def : n.InnerText;
+		}
+
+		public static bool GetXmlNodeData(XmlNode node, string path, bool def)
+		{
+			bool val;
+			return bool.TryParse(GetXmlNodeData(node, path, ""), out val) ? val : def;
+		}
+
+		public static int GetXmlNodeData(XmlNode node, string path, int def)
+		{
+			int val;
+			return int.TryParse(GetXmlNodeData(node, path, ""), out val) ? val : def;
+		}
+
+		public static ushort GetXmlNodeData(XmlNode node, string path, ushort def)
+		{
+			ushort val;
+			return ushort.TryParse(GetXmlNodeData(node, path, ""), out val) ? val : def;
+		}
+
+		public static byte GetXmlNodeData(XmlNode node, string path, byte def)
+		{
+			byte val;
+			return byte.TryParse(GetXmlNodeData(node, path, ""), out val) ? val : def;
+		}
+
+		public static ulong GetXmlNodeData(XmlNode node, string path, ulong def)
+		{
+			ulong val;
+			return ulong.TryParse(GetXmlNodeData(node, path, ""), out val) ? val : def;
+		}
+
+		public static int GetXmlNodeAttributeValue(XmlNode node, string name, int def)
+		{
+			int val;
+			XmlAttribute attr = node.Attributes[name];
+			return (attr != null && int.TryParse(attr.Value, out val)) ? val : def;
+		}
+
+		public static bool IsStringEmpty(string s)
+		{
+			return (s == null) || (s.Length == 0);
+		}
+
+		/// <summary>
+		/// "john@streaming.example" gives "john".
+		/// </summary>
+		public static string UndecorateLogin(string login)
+		{
+			if (login == null) return "";
+			int at = login.IndexOf('@');
+			return (at >= 0) ? login.Substring(0, at) : login;
+		}
+
+		public static void CopyArray(byte[] src, int srcIndex, byte[] dst, int dstIndex, int length)
+		{
+			Array.Copy(src, srcIndex, dst, dstIndex, length);
+		}
+
+		public static bool CompareByteArrays(byte[] a, byte[] b)
+		{
+			if (a == null || b == null || a.Length != b.Length) return false;
+			for (int i = 0; i < a.Length; i++)
+				if (a[i] != b[i]) return false;
+			return true;
+		}
+
+		public static string ByteArray2HexString(byte[] arr)
+		{
+			return ByteArray2HexString(arr, "");
+		}
+
+		public static string ByteArray2HexString(byte[] arr, string separator)
+		{
+			if (arr == null) return "";
+			StringBuilder sb = new StringBuilder();
+			for (int i = 0; i < arr.Length; i++)
+			{
+				if (i > 0) sb.Append(separator);
+				sb.Append(arr[i].ToString("X2"));
+			}
+			return sb.ToString();
+		}
+
+		/// <summary>
+		/// An empty string gives null, the value ByteArray2HexString writes as empty.
+		/// </summary>
+		public static byte[] HexString2ByteArray(string hex)
+		{
+			if (IsStringEmpty(hex)) return null;
+			byte[] arr = new byte[hex.Length / 2];
+			for (int i = 0; i < arr.Length; i++)
+				arr[i] = Convert.ToByte(hex.Substring(i * 2, 2), 16);
+			return arr;
+		}
+
+		public static long DateTimeToUnixMilliseconds(DateTime time)
+		{
+			return (long)time.ToUniversalTime().Subtract(new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds;
+		}
+
+		/// <summary>
+		/// Scales the image to fit width x height, keeping its proportions.
+		/// </summary>
+		public static Image Scale(Image img, int width, int height)
+		{
+			double ratio = Math.Min((double)width / img.Width, (double)height / img.Height);
+			Bitmap bmp = new Bitmap(Math.Max(1, (int)(img.Width * ratio)), Math.Max(1, (int)(img.Height * ratio)));
+			using (Graphics g = Graphics.FromImage(bmp))
+			{
+				g.DrawImage(img, 0, 0, bmp.Width, bmp.Height);
+			}
+			return bmp;
+		}
+
+		/// <summary>
+		/// Null when the bytes are no image.
+		/// </summary>
+		public static Image ByteArray2Image(byte[] data)
+		{
+			try
+			{
+				return Image.FromStream(new MemoryStream(data));
+			}
+			catch (Exception)
+			{
+				return null;
+			}
+		}
+
+		/// <summary>
+		/// "01:02:03" for one hour, two minutes and three seconds.
+		/// </summary>
+		public static string FormatTimeSpan(TimeSpan span)
+		{
+			return string.Format("{0:00}:{1:00}:{2:00}", (int)span.TotalHours, span.Minutes, span.Seconds);
+		}
+	}
+}
