@@ -16,7 +16,7 @@ namespace FenviVo.Grabber
 		public static RegistrationState GetInstance()
 		{
 			if (_this == null) 
-			(_this) = new RegistrationState (GrabControl.eState.sRegistration);
+			(_this) = new RegistrationState (GrabControl.eState.Unspecified);
 			return _this;
         }
 		#endregion
@@ -39,8 +39,8 @@ namespace FenviVo.Grabber
 			_app = app;
 			_app.Settings.User.Login = "";
 			_app.Settings.User.Password = "";
-			_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.crStatus, (byte)_state));
-			_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.crHTMLPage, "welcome"));
+			_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.STATE_CHANGE, (byte)_state));
+			_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.INFO_MESSAGE_ID, "welcome"));
         }
 		
 		public override void UnInit ()
@@ -91,11 +91,11 @@ namespace FenviVo.Grabber
 								// the authentication controls so the user can try again.
 								default :
 									StopControlTimer();
-									_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.crRegistrationStatus, msg.ErrorDescription));
+									_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.INFO_MESSAGE, msg.ErrorDescription));
 									// The error notification is shown for 10 * 1000 ms, that is 10
 									// seconds.
-									_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.crNotification, new Notification(msg.ErrorDescription, 10 * 1000, Notification.eType.nterror)));
-									_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.crAuthenticationEnabled));
+									_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.NOTIFICATION_MESSAGE, new Notification(msg.ErrorDescription, 10 * 1000, Notification.eType.tError)));
+									_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.REGISTRATION_REQUEST));
 									break;
 							}
 						}
@@ -117,9 +117,9 @@ namespace FenviVo.Grabber
 									_app.SetState(ReadyState.GetInstance());
 									break;
 								default :
-									_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.crRegistrationStatus, msg.ErrorDescription));
-									_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.crNotification, new Notification(msg.ErrorDescription, Notification.eType.nterror)));
-									_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.crAuthenticationEnabled));
+									_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.INFO_MESSAGE, msg.ErrorDescription));
+									_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.NOTIFICATION_MESSAGE, new Notification(msg.ErrorDescription, Notification.eType.tError)));
+									_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.REGISTRATION_REQUEST));
 									StopControlTimer();
 									break;
 							}
@@ -136,15 +136,15 @@ namespace FenviVo.Grabber
 				// The request is only prepared here; StartControlTimer with a first delay of 0 and
 				// a period of 10 * 1000 ms presumably sends it right away and then every 10
 				// seconds until a reply stops the timer.
-				case UIEventArgs.eType.ueRegister :
-					_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.crHTMLPage, "registering"));
+				case UIEventArgs.eType.REGISTER :
+					_app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.INFO_MESSAGE_ID, "registering"));
 					_message = new RegistrationReq(eOriginatorType.Grabber, _app.Settings.User);
 					StartControlTimer(0, 10 * 1000);
 					break;
 
-				case UIEventArgs.eType.ueAuthenticate :
+				case UIEventArgs.eType.LOGIN :
                 {
-                    _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.crHTMLPage, "authenticating"));
+                    _app.SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.INFO_MESSAGE_ID, "authenticating"));
 					_message = new AuthenticationReq(eOriginatorType.Grabber, _app.Settings.User);
 					// Authentication retries use a shorter 5 second period than registration.
 					StartControlTimer(0, 5 * 1000);

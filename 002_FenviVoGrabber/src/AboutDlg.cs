@@ -4,13 +4,9 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.Diagnostics;
 using System.Xml.Serialization;
-using FenviVo.GrabberControl;
-using FenviVo.ViewControl;
 using FenviVo.Common;
 using FenviVo.Net;
-using WMEncoderLib;
 using FenviVo.Generic;
-using FenviVo.GenericControl;
 using FenviVo.Events;
 
 namespace FenviVo.Grabber
@@ -178,9 +174,9 @@ namespace FenviVo.Grabber
 			}
 			// Shows only Major.Minor: version 3.2.1 displays as "<app> 3.2".
 			_lblProduct.Text = String.Format("{0} {1}.{2}", LanguagePack.getInstance().getEntry(_mainFrame.Settings.Language).getEntry("app"), _mainFrame.Control.Version.Major, _mainFrame.Control.Version.Minor);
-			// Only logins ending in "@members.example" are shown, undecorated. Any other login
+			// Only logins ending in "@streaming.example" are shown, undecorated. Any other login
 			// shows "Unknown".
-			_lblUser.Text =  ((Credentials)_mainFrame.Control.Settings.User).Login.EndsWith("@members.example")? Util.UndecorateLogin(((Credentials)_mainFrame.Control.Settings.User).Login) : "Unknown";
+			_lblUser.Text =  ((Credentials)_mainFrame.Control.Settings.User).Login.EndsWith("@streaming.example")? Util.UndecorateLogin(((Credentials)_mainFrame.Control.Settings.User).Login) : "Unknown";
             _lblProductLabel.Text = LanguagePack.getInstance().getEntry(_mainFrame.Settings.Language).getEntry("product");
             _lblUserLabel.Text = LanguagePack.getInstance().getEntry(_mainFrame.Settings.Language).getEntry("user");
             _lblHomepageLink.Text = LanguagePack.getInstance().getEntry(_mainFrame.Settings.Language).getEntry("home_url");

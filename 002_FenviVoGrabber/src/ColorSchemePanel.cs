@@ -2,13 +2,9 @@ using System;
 using System.ComponentModel;
 using System.Windows.Forms;
 using System.Drawing;
-using FenviVo.GrabberControl;
-using FenviVo.GenericControl;
 using FenviVo.Net;
 using FenviVo.Generic;
-using FenviVo.ViewControl;
 using FenviVo.Common;
-using WMEncoderLib;
 using System.Xml.Serialization;
 using FenviVo.Events;
 

@@ -387,37 +387,37 @@ namespace FenviVo.Grabber {
 			// Start goes through the grab control; a refusal is shown as a connection warning and
 			// the grabber is not started here.
 			if(!_grabControl.SendGrabberActivationAllowedRequest(_grabber, eGrabberMode.CAPTURE)) {
-				SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.SHOW_NOTIFICATION , new Notification( LanguagePack.getInstance().getEntry(_mainFrame.Settings.Language).getEntry("cannot_connect_to_server"), Notification.eType.WARNING)));
+				SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.NOTIFICATION_MESSAGE , new Notification( LanguagePack.getInstance().getEntry(_mainFrame.Settings.Language).getEntry("cannot_connect_to_server"), Notification.eType.tWarning)));
 			}
 		}
 		private void Stop() {
 			if(_grabber != null) {
 				_grabber.Stop();
 				// Reports the stop to the grab control after the grabber itself is stopped.
-				_grabControl.DistributeGrabberActivationReport(_grabber, eMode.CAPTURE, eActivationType.NORMAL);
+				_grabControl.DistributeGrabberActivationReport(_grabber, eGrabberMode.CAPTURE, eActivationType.local);
 			}
 		}
 
 		public void OnGrabberStateEvent(object sender, GrabberStateEventArgs e) {
-			// Failed and idle states enable Start; all active states, including CRUSHED, enable
+			// Failed and idle states enable Start; all active states, including Paused, enable
 			// Stop. States not listed leave the buttons as they are.
 			switch(e.State) {
-				case eGrabberState.RECORDING_FAILED:
+				case eGrabberState.Error:
 				{
 					Controls2IdleState(true);
 					break;
 				}
-				case eGrabberState.IDLE:
+				case eGrabberState.Idle:
 				{
 					Controls2IdleState(true);
 					break;
 				}
-				case eGrabberState.PREPARING:
-				case eGrabberState.RECORDING_STANDBY:
-				case eGrabberState.RECORDING:
-				case eGrabberState.RECORDING_STOP_REQUESTED:
-				case eGrabberState.SENDING:	
-				case eGrabberState.CRUSHED:	
+				case eGrabberState.Preprosessing:
+				case eGrabberState.Starting:
+				case eGrabberState.Running:
+				case eGrabberState.Stopping:
+				case eGrabberState.Pausing:	
+				case eGrabberState.Paused:	
 				{
 					Controls2IdleState(false);
 					break;
@@ -478,7 +478,7 @@ namespace FenviVo.Grabber {
 				Process.Start(_grabControl.ClientSettings.CamControlUrl);
 			}catch(System.Exception ex){
 				// Runs on the worker thread, so subscribers receive this off the UI thread.
-				SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.SHOW_NOTIFICATION , new Notification(ex.Message , Notification.eType.ERROR)));
+				SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.NOTIFICATION_MESSAGE , new Notification(ex.Message , Notification.eType.tError)));
 			}
 		}
 
@@ -487,7 +487,7 @@ namespace FenviVo.Grabber {
 				// Opens the capture directory with the shell's default handler.
 				Process.Start(string.Format(@"{0}" , _grabber.Profile.CaptureDir));
 			}catch(System.Exception ex){
-				SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.SHOW_NOTIFICATION , new Notification(ex.Message , Notification.eType.ERROR)));
+				SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.NOTIFICATION_MESSAGE , new Notification(ex.Message , Notification.eType.tError)));
 			}
 		}
 		#region Events

@@ -149,17 +149,17 @@ namespace FenviVo.Grabber
 		{
 			switch(e.State)
 			{
-				case eGrabberState.eStarted:
-				case eGrabberState.eStopped:
+				case eGrabberState.Running:
+				case eGrabberState.Idle:
 					EnableControls(true);
 					break;
 
-				case eGrabberState.eBuffering:
-				case eGrabberState.eAuthenticating:
-				case eGrabberState.eInit:
-				case eGrabberState.eInvalidMixedMode:
-				case eGrabberState.eTransfer:    
-				case eGrabberState.eStartPending:
+				case eGrabberState.Pausing:
+				case eGrabberState.Preprosessing:
+				case eGrabberState.Starting:
+				case eGrabberState.Error:
+				case eGrabberState.Paused:    
+				case eGrabberState.Stopping:
 					EnableControls(false);
 					break;
 			}
@@ -246,7 +246,7 @@ namespace FenviVo.Grabber
 				// Any exception from the profile setters or the save is shown through
 				// UIReflectionRequired. The dialog stays open, and some profile fields may already
 				// have been updated.
-				SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.MessageBox, new Notification(ex.Message, Notification.eType.Error)));
+				SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.NOTIFICATION_MESSAGE, new Notification(ex.Message, Notification.eType.tError)));
 			}
 		}
 

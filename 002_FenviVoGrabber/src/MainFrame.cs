@@ -210,7 +210,7 @@ namespace FenviVo.Grabber
             { 
                 // Failures to open the browser are shown as an error popup instead of being
                 // thrown.
-                ProcessUICallbackEvent(new FenviVo.Events.UICallbackEventArgs(UICallbackEventArgs.eType.NOTIFICATION_MESSAGE, new Notification(ex.Message, Notification.eType.ERROR)));
+                ProcessUICallbackEvent(new FenviVo.Events.UICallbackEventArgs(UICallbackEventArgs.eType.NOTIFICATION_MESSAGE, new Notification(ex.Message, Notification.eType.tError)));
             }
         }
 
@@ -582,7 +582,7 @@ namespace FenviVo.Grabber
                             // The login is prefilled only when it ends with the service suffix,
                             // and the suffix is cut off. Any other login shows an empty field, and
                             // the password is always blank.
-                            dlg.Login = (_grabControl.Settings.User.Login.EndsWith("@streamhost.example")) ? _grabControl.Settings.User.Login.Substring(0, _grabControl.Settings.User.Login.IndexOf("@streamhost.example")) : "";
+                            dlg.Login = (_grabControl.Settings.User.Login.EndsWith("@streaming.example")) ? _grabControl.Settings.User.Login.Substring(0, _grabControl.Settings.User.Login.IndexOf("@streaming.example")) : "";
                             dlg.Password = "";
 
                             if (DialogResult.OK == dlg.ShowDialog(this))
@@ -692,7 +692,7 @@ namespace FenviVo.Grabber
                                             // The "no camera" text is also raised as an info
                                             // popup, so the user sees it even while the window is
                                             // hidden.
-                                            ProcessUICallbackEvent(new FenviVo.Events.UICallbackEventArgs(UICallbackEventArgs.eType.NOTIFICATION_MESSAGE, new Notification(_lblMessage.Text, Notification.eType.INFO)));
+                                            ProcessUICallbackEvent(new FenviVo.Events.UICallbackEventArgs(UICallbackEventArgs.eType.NOTIFICATION_MESSAGE, new Notification(_lblMessage.Text, Notification.eType.tInfo)));
                                         }
 
                                         // The tooltip is refreshed from the live scheduler flag
@@ -930,7 +930,7 @@ namespace FenviVo.Grabber
             }
             catch (System.Exception ex)
             {
-                ProcessUICallbackEvent(new FenviVo.Events.UICallbackEventArgs(UICallbackEventArgs.eType.NOTIFICATION_MESSAGE, new Notification(ex.Message, Notification.eType.ERROR)));
+                ProcessUICallbackEvent(new FenviVo.Events.UICallbackEventArgs(UICallbackEventArgs.eType.NOTIFICATION_MESSAGE, new Notification(ex.Message, Notification.eType.tError)));
             }
         }
 
@@ -942,7 +942,7 @@ namespace FenviVo.Grabber
             }
             catch (System.Exception ex)
             {
-                ProcessUICallbackEvent(new FenviVo.Events.UICallbackEventArgs(UICallbackEventArgs.eType.NOTIFICATION_MESSAGE, new Notification(ex.Message, Notification.eType.ERROR)));
+                ProcessUICallbackEvent(new FenviVo.Events.UICallbackEventArgs(UICallbackEventArgs.eType.NOTIFICATION_MESSAGE, new Notification(ex.Message, Notification.eType.tError)));
             }
         }
 
@@ -974,7 +974,7 @@ namespace FenviVo.Grabber
             }
             catch (System.Exception ex)
             {
-                ProcessUICallbackEvent(new FenviVo.Events.UICallbackEventArgs(UICallbackEventArgs.eType.NOTIFICATION_MESSAGE, new Notification(ex.Message, Notification.eType.ERROR)));
+                ProcessUICallbackEvent(new FenviVo.Events.UICallbackEventArgs(UICallbackEventArgs.eType.NOTIFICATION_MESSAGE, new Notification(ex.Message, Notification.eType.tError)));
             }
         }
 
@@ -1009,7 +1009,7 @@ namespace FenviVo.Grabber
             }
             catch (System.Exception ex)
             {
-                ProcessUICallbackEvent(new FenviVo.Events.UICallbackEventArgs(UICallbackEventArgs.eType.NOTIFICATION_MESSAGE, new Notification(ex.Message, Notification.eType.ERROR)));
+                ProcessUICallbackEvent(new FenviVo.Events.UICallbackEventArgs(UICallbackEventArgs.eType.NOTIFICATION_MESSAGE, new Notification(ex.Message, Notification.eType.tError)));
             }
         }
 

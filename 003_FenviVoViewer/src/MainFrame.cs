@@ -475,7 +475,7 @@ namespace FenviVo.Viewer
 						{
 							_notifier.Popup(
 								new Notification(string.Format("{0}\n({1})", LanguagePack.getInstance().getEntry(_settings.Language).getEntry("invalid_file"),
-								_file.LastIndexOf("\\") >=0 ? _file.Substring(_file.LastIndexOf("\\")+1, _file.Length-_file.LastIndexOf("\\")-1) : _file), 5000, Notification.eType.error));
+								_file.LastIndexOf("\\") >=0 ? _file.Substring(_file.LastIndexOf("\\")+1, _file.Length-_file.LastIndexOf("\\")-1) : _file), 5000, Notification.eType.tError));
 						}
 					}
 					else
@@ -483,7 +483,7 @@ namespace FenviVo.Viewer
 						_notifier.Popup(
 							new Notification(string.Format("{0}\n({1})",
 							LanguagePack.getInstance().getEntry(_settings.Language).getEntry("incompatible_file_format_upgrade"),
-							_file.LastIndexOf("\\") >=0 ? _file.Substring(_file.LastIndexOf("\\")+1, _file.Length-_file.LastIndexOf("\\")-1) : _file), 5000, Notification.eType.error));
+							_file.LastIndexOf("\\") >=0 ? _file.Substring(_file.LastIndexOf("\\")+1, _file.Length-_file.LastIndexOf("\\")-1) : _file), 5000, Notification.eType.tError));
 					}
 				}
 			}

@@ -15,7 +15,8 @@ namespace FenviVo.Common
 		Active		= 0,
 		Inactive	= 1,
 		Expired		= 2,
-		Disabled	= 3
+		Disabled	= 3,
+		Rejected	= 4
 	}
 
 	public enum eAuthenticationResult : byte
