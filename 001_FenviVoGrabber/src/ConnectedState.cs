@@ -186,8 +186,6 @@ namespace FenviVo.Grabber
 					PingReply msg = new PingReply(e.Data);
 					if (msg.IsValid && eOriginatorType.Server == msg.OriginatorType)
 						_app.HandlePingReply(msg);
-					// the next ping carries a new time
-					_message = new PingReq(eOriginatorType.Grabber);
 					break;
 				}
 				case (UInt16)NetMessage.Messages.PermissionResp:

@@ -101,10 +101,11 @@ namespace FenviVo.Net
 
 	/// <summary>
 	/// Carries the time it was sent, which the reply echoes, so the round trip can be measured.
+	/// A request made without a time takes the time of each sending.
 	/// </summary>
 	public class PingReq : NetMessage
 	{
-		protected long _ticks = DateTime.Now.Ticks;
+		protected long _ticks = 0;
 
 		public PingReq(eOriginatorType originatorType) : base(Messages.PingReq, originatorType) {}
 
@@ -119,7 +120,7 @@ namespace FenviVo.Net
 
 		protected override void ToXml(XmlDocument doc, XmlNode root)
 		{
-			AddNode(root, "ticks", _ticks);
+			AddNode(root, "ticks", (_ticks != 0) ? _ticks : DateTime.Now.Ticks);
 		}
 
 		protected override void FromXml(XmlNode root)

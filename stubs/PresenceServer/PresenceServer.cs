@@ -1,7 +1,8 @@
 // Stand-in for the product's presence server: accepts grabbers on the dedicated port, answers
 // pings, registers and signs in users kept in users.xml, reports their account status, answers
 // permission requests and logs grabber reports. Over HTTP on the presence port it serves the files
-// beside it (ip.xml, client_settings.xml). Everything listens on 127.0.0.1.
+// beside its settings file (ip.xml, client_settings.xml), where users.xml is kept too. Everything
+// listens on 127.0.0.1.
 using System;
 using System.Collections;
 using System.IO;
@@ -18,8 +19,8 @@ namespace FenviVo.PresenceServer
 {
 	public class PresenceServer : ICommHandlerOwner
 	{
-		private const string USERS_FILE = "users.xml";
-
+		private string _folder;
+		private string _usersFile;
 		private PresenceServerSettings _settings;
 		private TcpListenerEx _listener;
 		private HttpListener _http;
@@ -37,10 +38,12 @@ namespace FenviVo.PresenceServer
 
 		public PresenceServer(string settingsFile)
 		{
+			_folder = Path.GetDirectoryName(Path.GetFullPath(settingsFile));
+			_usersFile = Path.Combine(_folder, "users.xml");
 			_settings = new PresenceServerSettings(settingsFile);
 			_settings.Load();
-			if (File.Exists(USERS_FILE))
-				_usersDoc.Load(USERS_FILE);
+			if (File.Exists(_usersFile))
+				_usersDoc.Load(_usersFile);
 			else
 				_usersDoc.LoadXml("<users></users>");
 			foreach (XmlElement user in _usersDoc.DocumentElement.ChildNodes)
@@ -87,7 +90,7 @@ namespace FenviVo.PresenceServer
 				while (true)
 				{
 					HttpListenerContext context = _http.GetContext();
-					string file = Path.Combine(Util.WorkingDir, Path.GetFileName(context.Request.Url.AbsolutePath));
+					string file = Path.Combine(_folder, Path.GetFileName(context.Request.Url.AbsolutePath));
 					if (File.Exists(file))
 					{
 						byte[] data = File.ReadAllBytes(file);
@@ -145,7 +148,7 @@ namespace FenviVo.PresenceServer
 				node.SetAttribute("created", DateTime.UtcNow.ToString("o"));
 				node.SetAttribute("disabled", "False");
 				_usersDoc.DocumentElement.AppendChild(node);
-				_usersDoc.Save(USERS_FILE);
+				_usersDoc.Save(_usersFile);
 				_users[user.Login] = new User(user.Login, user.Password);
 			}
 			Console.WriteLine("registered {0}", user.Login);
