@@ -68,6 +68,9 @@ namespace FenviVo.Common
 									writer.Write( buffer, 0, buffer.Length );
 									writer.Flush();
 								}
+
+								// the post completes with its response
+								req.GetResponse().Close();
 							}
 						}
 						catch( Exception ex )
