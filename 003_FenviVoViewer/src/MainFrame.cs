@@ -558,9 +558,10 @@ namespace FenviVo.Viewer
 							break;
 						case eState.rewinding:
 							// Rewind applies the same skip as fast-forward, but subtracts it from
-							// CurrentFrame. The frame itself is then read backwards with ReadPrev.
+							// CurrentFrame, stopping at the first frame. The frame itself is then read
+							// backwards with ReadPrev.
 							if (_reader.FrameRate * _forwardRewindCoef > 1000)
-								_reader.CurrentFrame = _reader.CurrentFrame - (((ulong) _forwardRewindCoef) / (ulong) _reader.FrameRate); 
+								_reader.CurrentFrame = _reader.CurrentFrame - Math.Min(_reader.CurrentFrame, ((ulong) _forwardRewindCoef) / (ulong) _reader.FrameRate); 
 							dir = eDirection.prev;
 							break;
 					}
