@@ -87,6 +87,8 @@ namespace FenviVo.Grabber
 					break;
 				}
 				Thread.Sleep(RECONNECT_INTERVAL);
+				// where the server is can be known only once it is up
+				_settings.ClientSettings = new ClientSettings(_settings.ClientSettingsUrl, _settings.User.Login, _settings.Language);
 			}
 			if (_closed)
 				return;

@@ -26,6 +26,7 @@ namespace FenviVo.PresenceServer
 		private HttpListener _http;
 		private Hashtable _users = Hashtable.Synchronized(new Hashtable());
 		private Hashtable _signedIn = Hashtable.Synchronized(new Hashtable());
+		private ArrayList _handlers = ArrayList.Synchronized(new ArrayList());
 		private XmlDocument _usersDoc = new XmlDocument();
 
 		public static void Main(string[] args)
@@ -62,10 +63,15 @@ namespace FenviVo.PresenceServer
 			new Thread(new ThreadStart(HttpProc)) { IsBackground = true }.Start();
 		}
 
+		/// <summary>
+		/// Stops listening and drops the grabbers' connections.
+		/// </summary>
 		public void Stop()
 		{
 			_listener.Stop();
 			_http.Stop();
+			foreach (TcpCommHandler handler in _handlers.ToArray())
+				handler.UnInit();
 		}
 
 		private void AcceptProc()
@@ -77,6 +83,7 @@ namespace FenviVo.PresenceServer
 					TcpCommHandler handler = new TcpCommHandler(new TcpClientEx(_listener.AcceptSocket()));
 					handler.Owner = this;
 					handler.NetEventHandler += new NetEventHandler(OnNetEvent);
+					_handlers.Add(handler);
 					handler.Init();
 				}
 			}
@@ -107,6 +114,7 @@ namespace FenviVo.PresenceServer
 
 		public void RemoveFromList(CommHandler handler)
 		{
+			_handlers.Remove(handler);
 			_signedIn.Remove(handler);
 		}
 
