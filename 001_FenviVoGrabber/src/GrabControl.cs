@@ -53,17 +53,20 @@ namespace FenviVo.Grabber
 			_this = null;
 		}
 
+		/// <summary>
+		/// The settings are loaded at once: the window's preferences may save them before Init.
+		/// </summary>
 		private GrabControl()
 		{
 			_settings = new Settings("");
+			_settings.Load();
 		}
 
 		/// <summary>
-		/// Loads the settings and the cameras, then connects on a worker thread.
+		/// Finds the server, loads the cameras, then connects on a worker thread.
 		/// </summary>
 		public void Init()
 		{
-			_settings.Load();
 			_settings.ClientSettings = _settings.ClientSettings;
 			LoadConfiguration();
 			SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.STATE_CHANGE, (byte)eState.Connecting));

@@ -154,7 +154,7 @@ namespace FenviVo.Grabber
 
 			// Clearing every checked index except the selected one keeps the list to a single
 			// checked language.
-			foreach (int checkedIndex in _chkLanguages.CheckedIndices)
+			foreach (int checkedIndex in new ArrayList(_chkLanguages.CheckedIndices))
 			{
 				// CheckOnClick toggles the clicked item, so a click on the checked item unchecks
 				// it and leaves none checked.

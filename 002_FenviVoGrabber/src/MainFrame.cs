@@ -868,6 +868,11 @@ namespace FenviVo.Grabber
 
 		private void OnLoad(object sender, System.EventArgs e)
 		{
+            // Mono raises Load again when ShowWindow recreates the handle (ShowInTaskbar); the
+            // Grabber is started once.
+            if (null != _grabControl)
+                return;
+
             // Synchronized wrapper so other threads can enqueue while the UI thread dequeues in
             // WndProc.
             _uiCallbackMessages = Queue.Synchronized(new System.Collections.Queue());
