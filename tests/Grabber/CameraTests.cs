@@ -78,7 +78,7 @@ namespace FenviVo.Tests
 				p.Public = true;
 				p.AudioOn = true;
 				p.AudioDevice = (string)f.Control.CaptureAudioDevices[0];
-				p.CaptureDir = f.GrabberDir;
+				p.CaptureDir = f.CaptureDir;
 				p.MotionSettings.MinMotionDetectionInterval = 30;
 				Assert.True(f.Control.SaveConfiguration());
 				f.Control.DistributeGrabberStatus((Grabber)f.Control.Grabbers[1]);
@@ -102,7 +102,7 @@ namespace FenviVo.Tests
 				Grabber g = (Grabber)f.Control.Grabbers[0];
 				g.Profile.SaveCapture = true;
 				g.Profile.AudioOn = true;
-				g.Profile.CaptureDir = Path.Combine(f.GrabberDir, "archive");
+				g.Profile.CaptureDir = Path.Combine(f.CaptureDir, "archive");
 				f.Control.SendGrabberActivationAllowedRequest(g, eGrabberMode.CAPTURE);
 				f.WaitFor(() => g.IsCaptureActive);
 				Thread.Sleep(1500);
@@ -139,7 +139,7 @@ namespace FenviVo.Tests
 				g.Profile.MotionSettings.MotionDetectionSensitivity = 5;
 				g.Profile.MotionSettings.ActivateCaptureOnMotionDetection = true;
 				g.Profile.SaveCapture = true;
-				g.Profile.CaptureDir = Path.Combine(f.GrabberDir, "motion");
+				g.Profile.CaptureDir = Path.Combine(f.CaptureDir, "motion");
 				int red = 0;
 				g.EncoderEventHandler += delegate(object s, FrameEncoderEventArgs e)
 				{

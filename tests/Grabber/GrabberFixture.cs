@@ -12,15 +12,16 @@ using Xunit;
 namespace FenviVo.Tests
 {
 	/// <summary>
-	/// A presence-server stand-in and a Grabber folder, each in its own temporary folder, and the
-	/// GrabControl of that folder with what it tells the window.
+	/// A presence-server stand-in in a temporary folder, the Grabber's files in the current folder
+	/// (the test runner's, which it keeps), and the GrabControl with what it tells the window.
 	/// </summary>
 	public class GrabberFixture : IDisposable
 	{
 		private static int _port = 15400;
 
 		public readonly string ServerDir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-		public readonly string GrabberDir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+		public readonly string GrabberDir = Environment.CurrentDirectory;
+		public readonly string CaptureDir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
 		public readonly int Port = Interlocked.Add(ref _port, 2);
 		public FenviVo.PresenceServer.PresenceServer Server;
 		public GrabControl Control;
@@ -35,7 +36,7 @@ namespace FenviVo.Tests
 		public GrabberFixture(int freeServiceDays)
 		{
 			Directory.CreateDirectory(ServerDir);
-			Directory.CreateDirectory(GrabberDir);
+			File.Delete(Path.Combine(GrabberDir, "grabber_profiles.xml"));
 			File.WriteAllText(Path.Combine(ServerDir, "presence_server.xml"), string.Format(
 				"<presence_server><presence_port>{0}</presence_port><dedicated_port>{1}</dedicated_port><free_service_days>{2}</free_service_days></presence_server>",
 				Port, Port + 1, freeServiceDays));
@@ -46,7 +47,6 @@ namespace FenviVo.Tests
 			File.WriteAllText(Path.Combine(GrabberDir, "grabber.xml"), string.Format(
 				"<grab><version>2</version><client_settings_url>http://127.0.0.1:{0}/client_settings.xml?user=</client_settings_url>" +
 				"<ip_settings_url>http://127.0.0.1:{0}/ip.xml?user=</ip_settings_url></grab>", Port));
-			Environment.CurrentDirectory = GrabberDir;
 			Console.SetOut(TextWriter.Synchronized(ServerLog));
 		}
 
@@ -115,11 +115,10 @@ namespace FenviVo.Tests
 			if (Server != null)
 				Server.Stop();
 			Console.SetOut(new StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true });
-			Environment.CurrentDirectory = Path.GetTempPath();
 			try
 			{
 				Directory.Delete(ServerDir, true);
-				Directory.Delete(GrabberDir, true);
+				Directory.Delete(CaptureDir, true);
 			}
 			catch (Exception) {}
 		}
