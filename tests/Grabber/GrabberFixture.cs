@@ -35,6 +35,9 @@ namespace FenviVo.Tests
 
 		public GrabberFixture(int freeServiceDays)
 		{
+			// the settings of an earlier test save themselves when finalized: let them do it now
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
 			Directory.CreateDirectory(ServerDir);
 			File.Delete(Path.Combine(GrabberDir, "grabber_profiles.xml"));
 			File.WriteAllText(Path.Combine(ServerDir, "presence_server.xml"), string.Format(
