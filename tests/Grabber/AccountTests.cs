@@ -28,13 +28,8 @@ namespace FenviVo.Tests
 		[Fact]
 		public void RegisteringSignsInAndATakenLoginIsRefused()
 		{
-			using (GrabberFixture f = new GrabberFixture())
+			using (GrabberFixture f = GrabberFixture.Registered(7, "ann", GrabControl.eState.Registered))
 			{
-				f.StartServer();
-				f.StartGrabber();
-				f.WaitForState(GrabControl.eState.Unspecified);
-				f.SignIn("ann", "pw", UIEventArgs.eType.REGISTER);
-				f.WaitForState(GrabControl.eState.Registered);
 				Assert.Contains("login=\"ann@streaming.example\"", File.ReadAllText(Path.Combine(f.ServerDir, "users.xml")));
 				// two stand-in cameras and the capture card
 				Assert.Equal(3, f.Control.Grabbers.Count);
@@ -52,13 +47,8 @@ namespace FenviVo.Tests
 		[Fact]
 		public void AWrongPasswordIsRefusedAndARightOneIsKeptForTheNextStart()
 		{
-			using (GrabberFixture f = new GrabberFixture())
+			using (GrabberFixture f = GrabberFixture.Registered(7, "bob", GrabControl.eState.Registered))
 			{
-				f.StartServer();
-				f.StartGrabber();
-				f.WaitForState(GrabControl.eState.Unspecified);
-				f.SignIn("bob", "pw", UIEventArgs.eType.REGISTER);
-				f.WaitForState(GrabControl.eState.Registered);
 				f.Control.OnUIEvent(this, new UIEventArgs(UIEventArgs.eType.SIGN_OUT));
 				f.WaitForState(GrabControl.eState.Unspecified);
 
@@ -85,13 +75,8 @@ namespace FenviVo.Tests
 		[Fact]
 		public void AnAccountPastItsFreeDaysIsExpiredAndAMarkedOneDisabled()
 		{
-			using (GrabberFixture f = new GrabberFixture(0))
+			using (GrabberFixture f = GrabberFixture.Registered(0, "cid", GrabControl.eState.AccountExpired))
 			{
-				f.StartServer();
-				f.StartGrabber();
-				f.WaitForState(GrabControl.eState.Unspecified);
-				f.SignIn("cid", "pw", UIEventArgs.eType.REGISTER);
-				f.WaitForState(GrabControl.eState.AccountExpired);
 				Assert.False(f.Control.IsMotionDetectionAllowed);
 
 				f.Server.Stop();
@@ -105,13 +90,8 @@ namespace FenviVo.Tests
 		[Fact]
 		public void ConnectivityFollowsThePingsAndADroppedConnectionIsMadeAgain()
 		{
-			using (GrabberFixture f = new GrabberFixture())
+			using (GrabberFixture f = GrabberFixture.Registered(7, "dan", GrabControl.eState.Registered))
 			{
-				f.StartServer();
-				f.StartGrabber();
-				f.WaitForState(GrabControl.eState.Unspecified);
-				f.SignIn("dan", "pw", UIEventArgs.eType.REGISTER);
-				f.WaitForState(GrabControl.eState.Registered);
 				f.WaitFor(() => f.Connectivity.Count > 0);
 				Assert.Equal(ConnectivityEventArgs.eLevel.lHigh, ((ConnectivityEventArgs)f.Connectivity[0]).Level);
 

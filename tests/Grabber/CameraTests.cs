@@ -15,13 +15,7 @@ namespace FenviVo.Tests
 	{
 		private static GrabberFixture SignedIn()
 		{
-			GrabberFixture f = new GrabberFixture();
-			f.StartServer();
-			f.StartGrabber();
-			f.WaitForState(GrabControl.eState.Unspecified);
-			f.SignIn("eve", "pw", UIEventArgs.eType.REGISTER);
-			f.WaitForState(GrabControl.eState.Registered);
-			return f;
+			return GrabberFixture.Registered(7, "eve", GrabControl.eState.Registered);
 		}
 
 		[Fact]
@@ -54,13 +48,8 @@ namespace FenviVo.Tests
 		[Fact]
 		public void AnExpiredAccountMayNotStartACamera()
 		{
-			using (GrabberFixture f = new GrabberFixture(0))
+			using (GrabberFixture f = GrabberFixture.Registered(0, "fay", GrabControl.eState.AccountExpired))
 			{
-				f.StartServer();
-				f.StartGrabber();
-				f.WaitForState(GrabControl.eState.Unspecified);
-				f.SignIn("fay", "pw", UIEventArgs.eType.REGISTER);
-				f.WaitForState(GrabControl.eState.AccountExpired);
 				Assert.True(f.Control.SendGrabberActivationAllowedRequest((Grabber)f.Control.Grabbers[0], eGrabberMode.CAPTURE));
 				f.WaitFor(() => f.Last(UICallbackEventArgs.eType.NOTIFICATION_MESSAGE) != null);
 				Assert.StartsWith("Not allowed", ((Notification)f.Last(UICallbackEventArgs.eType.NOTIFICATION_MESSAGE)).Data.ToString());

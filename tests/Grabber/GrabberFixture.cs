@@ -105,6 +105,20 @@ namespace FenviVo.Tests
 			WaitFor(() => Control.State == state && ((byte)state).ToString().Equals(string.Format("{0}", Last(UICallbackEventArgs.eType.STATE_CHANGE))));
 		}
 
+		/// <summary>
+		/// Starts the server and the Grabber and registers the user, who is then signed in.
+		/// </summary>
+		public static GrabberFixture Registered(int freeServiceDays, string login, GrabControl.eState state)
+		{
+			GrabberFixture f = new GrabberFixture(freeServiceDays);
+			f.StartServer();
+			f.StartGrabber();
+			f.WaitForState(GrabControl.eState.Unspecified);
+			f.SignIn(login, "pw", UIEventArgs.eType.REGISTER);
+			f.WaitForState(state);
+			return f;
+		}
+
 		public void SignIn(string login, string password, UIEventArgs.eType how)
 		{
 			Control.Settings.User.Login = login + "@streaming.example";
