@@ -32,7 +32,7 @@ namespace FenviVo.Grabber
 		private ConnectedState		_currentState = null;
 		private SortedList			_grabbers = new SortedList();
 		private eUserAccountStatus	_accountStatus = eUserAccountStatus.Active;
-		private int					_running = 0;
+		private bool				_broadcasting = false;
 		private bool				_isSchedulerActive = false;
 		private bool				_closed = false;
 
@@ -247,13 +247,14 @@ namespace FenviVo.Grabber
 		/// </summary>
 		private void OnGrabberStateEvent(object sender, GrabberStateEventArgs e)
 		{
-			int before = _running;
-			if (e.State == eGrabberState.Running)
-				_running++;
-			else if (e.State == eGrabberState.Idle && before > 0)
-				_running--;
-			if ((before == 0) != (_running == 0))
-				SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.MODE_CHANGE, (byte)(_running == 0 ? eMode.Idle : eMode.Broadcasting)));
+			bool broadcasting = false;
+			foreach (Grabber g in _grabbers.Values)
+				broadcasting |= (g.State == eGrabberState.Running);
+			if (broadcasting != _broadcasting)
+			{
+				_broadcasting = broadcasting;
+				SetUI(this, new UICallbackEventArgs(UICallbackEventArgs.eType.MODE_CHANGE, (byte)(broadcasting ? eMode.Broadcasting : eMode.Idle)));
+			}
 		}
 
 		/// <summary>

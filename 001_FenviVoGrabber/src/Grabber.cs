@@ -276,9 +276,9 @@ namespace FenviVo.Grabber
 				}
 				if (_profile.MotionSettings.NotifyOnMotion)
 					DetectMotion(ref frame);
+				if (EncoderEventHandler != null)
+					EncoderEventHandler(this, new FrameEncoderEventArgs(frame));
 			}
-			if (EncoderEventHandler != null)
-				EncoderEventHandler(this, new FrameEncoderEventArgs(frame));
 		}
 
 		/// <summary>

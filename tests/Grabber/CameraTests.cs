@@ -142,6 +142,8 @@ namespace FenviVo.Tests
 				f.WaitFor(() => g.LastMotionTime > DateTime.Now.AddSeconds(-2) && g.IsCaptureActive);
 				Thread.Sleep(1000);
 				g.Stop();
+				// a capture started by motion does not keep the mode broadcasting
+				Assert.Equal(((byte)GrabControl.eMode.Idle).ToString(), f.Last(UICallbackEventArgs.eType.MODE_CHANGE).ToString());
 				Assert.True(red > 0);
 				Assert.Single(Directory.GetFiles(g.Profile.CaptureDir));
 				string log = f.ServerLog.ToString();
