@@ -32,34 +32,40 @@ namespace FenviVo.Generic
 			return (n == null) ? def : n.InnerText;
 		}
 
+		private delegate bool Parser<T>(string text, out T value);
+
+		/// <summary>
+		/// The node's text parsed, or the default when the node is missing or does not parse.
+		/// </summary>
+		private static T GetXmlNodeData<T>(XmlNode node, string path, T def, Parser<T> parse)
+		{
+			T val;
+			return parse(GetXmlNodeData(node, path, ""), out val) ? val : def;
+		}
+
 		public static bool GetXmlNodeData(XmlNode node, string path, bool def)
 		{
-			bool val;
-			return bool.TryParse(GetXmlNodeData(node, path, ""), out val) ? val : def;
+			return GetXmlNodeData(node, path, def, bool.TryParse);
 		}
 
 		public static int GetXmlNodeData(XmlNode node, string path, int def)
 		{
-			int val;
-			return int.TryParse(GetXmlNodeData(node, path, ""), out val) ? val : def;
+			return GetXmlNodeData(node, path, def, int.TryParse);
 		}
 
 		public static ushort GetXmlNodeData(XmlNode node, string path, ushort def)
 		{
-			ushort val;
-			return ushort.TryParse(GetXmlNodeData(node, path, ""), out val) ? val : def;
+			return GetXmlNodeData(node, path, def, ushort.TryParse);
 		}
 
 		public static byte GetXmlNodeData(XmlNode node, string path, byte def)
 		{
-			byte val;
-			return byte.TryParse(GetXmlNodeData(node, path, ""), out val) ? val : def;
+			return GetXmlNodeData(node, path, def, byte.TryParse);
 		}
 
 		public static ulong GetXmlNodeData(XmlNode node, string path, ulong def)
 		{
-			ulong val;
-			return ulong.TryParse(GetXmlNodeData(node, path, ""), out val) ? val : def;
+			return GetXmlNodeData(node, path, def, ulong.TryParse);
 		}
 
 		public static int GetXmlNodeAttributeValue(XmlNode node, string name, int def)
