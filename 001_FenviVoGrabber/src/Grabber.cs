@@ -103,21 +103,14 @@ namespace FenviVo.Grabber
 		{
 			XmlNode root = doc.CreateElement("profile");
 			parent.AppendChild(root);
-			AddNode(doc, root, "guid", _guid.ToString().ToUpper());
-			AddNode(doc, root, "alias", _alias);
-			AddNode(doc, root, "public", _public.ToString());
-			AddNode(doc, root, "audio_on", _audioOn.ToString());
-			AddNode(doc, root, "audio_device", _audioDevice);
-			AddNode(doc, root, "save_capture", _saveCapture.ToString());
-			AddNode(doc, root, "capture_dir", _captureDir);
+			Util.AddXmlNode(root, "guid", _guid.ToString().ToUpper());
+			Util.AddXmlNode(root, "alias", _alias);
+			Util.AddXmlNode(root, "public", _public.ToString());
+			Util.AddXmlNode(root, "audio_on", _audioOn.ToString());
+			Util.AddXmlNode(root, "audio_device", _audioDevice);
+			Util.AddXmlNode(root, "save_capture", _saveCapture.ToString());
+			Util.AddXmlNode(root, "capture_dir", _captureDir);
 			_motionSettings.ToXmlNode(doc, root);
-		}
-
-		private static void AddNode(XmlDocument doc, XmlNode parent, string name, string text)
-		{
-			XmlNode node = doc.CreateElement(name);
-			node.InnerText = text;
-			parent.AppendChild(node);
 		}
 
 		public override string ToString()

@@ -81,13 +81,6 @@ namespace FenviVo.Net
 
 		protected abstract void FromXml(XmlNode root);
 
-		protected static void AddNode(XmlNode root, string name, object value)
-		{
-			XmlNode node = root.OwnerDocument.CreateElement(name);
-			node.InnerText = (value == null) ? "" : value.ToString();
-			root.AppendChild(node);
-		}
-
 		public bool IsValid
 		{
 			get { return _isValid; }
@@ -120,7 +113,7 @@ namespace FenviVo.Net
 
 		protected override void ToXml(XmlDocument doc, XmlNode root)
 		{
-			AddNode(root, "ticks", (_ticks != 0) ? _ticks : DateTime.Now.Ticks);
+			Util.AddXmlNode(root, "ticks", (_ticks != 0) ? _ticks : DateTime.Now.Ticks);
 		}
 
 		protected override void FromXml(XmlNode root)
@@ -155,13 +148,13 @@ namespace FenviVo.Net
 		protected override void ToXml(XmlDocument doc, XmlNode root)
 		{
 			_user.ToXmlNode(doc, root);
-			AddNode(root, "guid", _user.Guid);
-			AddNode(root, "access_type", (int)_user.AccessType);
-			AddNode(root, "first_name", _user.FirstName);
-			AddNode(root, "last_name", _user.LastName);
-			AddNode(root, "email", _user.Email);
-			AddNode(root, "gender", (int)_user.Gender);
-			AddNode(root, "country", _user.Country);
+			Util.AddXmlNode(root, "guid", _user.Guid);
+			Util.AddXmlNode(root, "access_type", (int)_user.AccessType);
+			Util.AddXmlNode(root, "first_name", _user.FirstName);
+			Util.AddXmlNode(root, "last_name", _user.LastName);
+			Util.AddXmlNode(root, "email", _user.Email);
+			Util.AddXmlNode(root, "gender", (int)_user.Gender);
+			Util.AddXmlNode(root, "country", _user.Country);
 		}
 
 		protected override void FromXml(XmlNode root)
@@ -204,8 +197,8 @@ namespace FenviVo.Net
 
 		protected override void ToXml(XmlDocument doc, XmlNode root)
 		{
-			AddNode(root, "status", _status);
-			AddNode(root, "error", _errorDescription);
+			Util.AddXmlNode(root, "status", _status);
+			Util.AddXmlNode(root, "error", _errorDescription);
 		}
 
 		protected override void FromXml(XmlNode root)
@@ -246,9 +239,9 @@ namespace FenviVo.Net
 
 		protected override void ToXml(XmlDocument doc, XmlNode root)
 		{
-			AddNode(root, "login", _login);
-			AddNode(root, "challenge", Util.ByteArray2HexString(_challenge));
-			AddNode(root, "response", Util.ByteArray2HexString(_challengeResponse));
+			Util.AddXmlNode(root, "login", _login);
+			Util.AddXmlNode(root, "challenge", Util.ByteArray2HexString(_challenge));
+			Util.AddXmlNode(root, "response", Util.ByteArray2HexString(_challengeResponse));
 		}
 
 		protected override void FromXml(XmlNode root)
@@ -288,7 +281,7 @@ namespace FenviVo.Net
 		protected override void ToXml(XmlDocument doc, XmlNode root)
 		{
 			base.ToXml(doc, root);
-			AddNode(root, "result", _result);
+			Util.AddXmlNode(root, "result", _result);
 		}
 
 		protected override void FromXml(XmlNode root)

@@ -87,10 +87,10 @@ namespace FenviVo.Net
 
 		protected override void ToXml(XmlDocument doc, XmlNode root)
 		{
-			AddNode(root, "type", _type);
-			AddNode(root, "login", _login);
-			AddNode(root, "cam", _cam);
-			AddNode(root, "text", _text);
+			Util.AddXmlNode(root, "type", _type);
+			Util.AddXmlNode(root, "login", _login);
+			Util.AddXmlNode(root, "cam", _cam);
+			Util.AddXmlNode(root, "text", _text);
 		}
 
 		protected override void FromXml(XmlNode root)

@@ -68,6 +68,16 @@ namespace FenviVo.Generic
 			return GetXmlNodeData(node, path, def, ulong.TryParse);
 		}
 
+		/// <summary>
+		/// Appends an element holding the value's text (empty for null).
+		/// </summary>
+		public static void AddXmlNode(XmlNode parent, string name, object value)
+		{
+			XmlNode node = parent.OwnerDocument.CreateElement(name);
+			node.InnerText = (value == null) ? "" : value.ToString();
+			parent.AppendChild(node);
+		}
+
 		public static int GetXmlNodeAttributeValue(XmlNode node, string name, int def)
 		{
 			int val;

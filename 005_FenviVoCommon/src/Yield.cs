@@ -50,20 +50,13 @@ namespace FenviVo.Common
 			XmlElement root = doc.CreateElement("yield");
 			root.SetAttribute("service_type", ((int)serviceType).ToString());
 			parent.AppendChild(root);
-			AddNode(doc, root, "cams", _cams.ToString());
-			AddNode(doc, root, "viewers", _viewers.ToString());
-			AddNode(doc, root, "bandwidth", _bandwidth.ToString());
-			AddNode(doc, root, "frame_rate", _frameRate.ToString());
-			AddNode(doc, root, "archive_days", _archiveDays.ToString());
-			AddNode(doc, root, "fee", _fee.ToString(CultureInfo.InvariantCulture));
+			Util.AddXmlNode(root, "cams", _cams.ToString());
+			Util.AddXmlNode(root, "viewers", _viewers.ToString());
+			Util.AddXmlNode(root, "bandwidth", _bandwidth.ToString());
+			Util.AddXmlNode(root, "frame_rate", _frameRate.ToString());
+			Util.AddXmlNode(root, "archive_days", _archiveDays.ToString());
+			Util.AddXmlNode(root, "fee", _fee.ToString(CultureInfo.InvariantCulture));
 			return true;
-		}
-
-		internal static void AddNode(XmlDocument doc, XmlNode parent, string name, string text)
-		{
-			XmlNode node = doc.CreateElement(name);
-			node.InnerText = text;
-			parent.AppendChild(node);
 		}
 	}
 
@@ -85,8 +78,8 @@ namespace FenviVo.Common
 		{
 			XmlNode root = doc.CreateElement("stream_quality");
 			parent.AppendChild(root);
-			Yield.AddNode(doc, root, "frame_rate", _frameRate.ToString());
-			Yield.AddNode(doc, root, "quality", _quality.ToString());
+			Util.AddXmlNode(root, "frame_rate", _frameRate.ToString());
+			Util.AddXmlNode(root, "quality", _quality.ToString());
 			return true;
 		}
 	}
@@ -100,13 +93,13 @@ namespace FenviVo.Common
 		{
 			XmlNode root = doc.CreateElement("permission-response");
 			parent.AppendChild(root);
-			Yield.AddNode(doc, root, "cam", _cam.ToString().ToUpper());
-			Yield.AddNode(doc, root, "success", _success.ToString());
-			Yield.AddNode(doc, root, "description", _description);
-			Yield.AddNode(doc, root, "level", _level.ToString());
-			Yield.AddNode(doc, root, "action", _action.ToString());
+			Util.AddXmlNode(root, "cam", _cam.ToString().ToUpper());
+			Util.AddXmlNode(root, "success", _success.ToString());
+			Util.AddXmlNode(root, "description", _description);
+			Util.AddXmlNode(root, "level", _level.ToString());
+			Util.AddXmlNode(root, "action", _action.ToString());
 			if (_param != null)
-				Yield.AddNode(doc, root, "param", _param.ToString());
+				Util.AddXmlNode(root, "param", _param.ToString());
 			return true;
 		}
 
