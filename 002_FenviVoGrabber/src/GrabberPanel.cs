@@ -399,6 +399,12 @@ namespace FenviVo.Grabber {
 		}
 
 		public void OnGrabberStateEvent(object sender, GrabberStateEventArgs e) {
+			// State events can arrive from the network or a camera thread. BeginInvoke hands them
+			// to the UI thread without blocking the sender.
+			if(InvokeRequired) {
+				BeginInvoke(new GrabberStateEventHandler(OnGrabberStateEvent), new object[] { sender, e });
+				return;
+			}
 			// Failed and idle states enable Start; all active states, including Paused, enable
 			// Stop. States not listed leave the buttons as they are.
 			switch(e.State) {

@@ -75,7 +75,11 @@ namespace FenviVo.Net
 					}
 			} 
 			catch(Exception) 
-			{}
+			{
+				// a request that fails is an answer of "no"
+				if (this._server != null)
+					this._server.Stop();
+			}
 		}
 	}
 }

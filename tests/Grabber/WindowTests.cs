@@ -116,5 +116,29 @@ namespace FenviVo.Tests
 				Close(frame);
 			}
 		}
+
+		[Fact]
+		public void AStartGrantedByTheServerReachesTheCameraPanelOnTheWindowsThread()
+		{
+			using (GrabberFixture f = GrabberFixture.Registered(7, "gus", GrabControl.eState.Registered))
+			{
+				MainFrame frame = new MainFrame();
+				FenviVo.Grabber.Grabber g = (FenviVo.Grabber.Grabber)f.Control.Grabbers[0];
+				GrabberPanel panel = new GrabberPanel(frame, f.Control, g);
+				panel.CreateControl();
+				ListView log = Get<ListView>(panel, "_listViewStateLog");
+				Call(panel, "OnBtnStart");
+				f.WaitFor(() => g.State == eGrabberState.Running);
+
+				// the server's answer came on the network thread: the panel waits for its own
+				Assert.Equal(1, log.Items.Count);
+				Pump(() => log.Items.Count == 4);
+				Assert.False(Get<Control>(panel, "_btnStart").Enabled);
+				Call(panel, "OnBtnStop");
+				Assert.True(Get<Control>(panel, "_btnStart").Enabled);
+				panel.Dispose();
+				Close(frame);
+			}
+		}
 	}
 }

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using FenviVo.Events;
 using FenviVo.Net;
 using Xunit;
@@ -153,6 +154,15 @@ namespace FenviVo.Tests
 			ConnectivityValidator silent = new ConnectivityValidator(string.Format("http://127.0.0.1:{0}/?ep=", httpPort), new IPEndPoint(IPAddress.Loopback, FreePort()), 1000);
 			Assert.False(silent.ValidateConnectivity());
 			http.Stop();
+		}
+
+		[Fact]
+		public void ValidatorAnswersNoWhenTheRequestFails()
+		{
+			ConnectivityValidator dead = new ConnectivityValidator(string.Format("http://127.0.0.1:{0}/?ep=", FreePort()), new IPEndPoint(IPAddress.Loopback, FreePort()), 1000);
+			Task<bool> answer = Task.Run(() => dead.ValidateConnectivity());
+			Assert.True(answer.Wait(10000), "no answer");
+			Assert.False(answer.Result);
 		}
 	}
 }
