@@ -94,12 +94,7 @@ namespace FenviVo.Common
 		public void SetImage(Image img)
 		{
 			_img = img;
-			// Frames come from a camera's or a reader's thread; the repaint is asked for on the UI
-			// thread, which paints from the same back buffer.
-			if (InvokeRequired)
-				BeginInvoke(new MethodInvoker(Invalidate));
-			else
-				Invalidate();
+			Invalidate();
 		}
 	}
 }
