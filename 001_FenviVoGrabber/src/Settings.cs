@@ -86,8 +86,8 @@ namespace FenviVo.Grabber
 				{
 					XmlTextReader reader = new XmlTextReader(_fileName);
 					reader.XmlResolver = null;
-					document.Load(reader);
-					reader.Close();
+					try { document.Load(reader); }
+					finally { reader.Close(); }
 
 					// Files without a version node count as version 1, where the password is
 					// stored as plain text.
@@ -168,8 +168,8 @@ namespace FenviVo.Grabber
 				// Save overwrites the file in place; an exception partway through can leave it
 				// truncated.
 				XmlTextWriter writer = new XmlTextWriter(_fileName, Encoding.UTF8);
-				document.Save(writer);
-				writer.Close();
+				try { document.Save(writer); }
+				finally { writer.Close(); }
 				// Clearing the flag here stops the finalizer from saving again.
 				_isModified = false; // we are saved, until we are modified again.
 				isOk = true;

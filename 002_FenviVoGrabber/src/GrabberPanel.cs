@@ -224,7 +224,10 @@ namespace FenviVo.Grabber {
 				// on the encoder's image.
 				MemoryStream memStream = new MemoryStream();
 				((Image)e.Data).Save( memStream, ImageFormat.Bmp );
-				Image tImg = Util.Scale(Image.FromStream(memStream), _renderer.Width, _renderer.Height);
+				Image fullImg = Image.FromStream(memStream);
+				Image tImg = Util.Scale(fullImg, _renderer.Width, _renderer.Height);
+				fullImg.Dispose();
+				memStream.Dispose();
 				if(_grabber.IsCaptureActive) {
 					// Flips the REC marker at most every 500 ms, giving a blink of about 1 Hz at
 					// typical frame rates.
@@ -234,8 +237,8 @@ namespace FenviVo.Grabber {
 					}
 					if(_showRecIndication) {
 						try{
-							Graphics g = System.Drawing.Graphics.FromImage(tImg);
-							Image recLogo = Image.FromFile(Util.WorkingDir + @"\res\rec.png");
+							using(Graphics g = System.Drawing.Graphics.FromImage(tImg))
+							using(Image recLogo = Image.FromFile(Util.WorkingDir + @"\res\rec.png"))
 							g.DrawImage(recLogo, 5, 5);
 						}catch(System.Exception ){}
 					}
@@ -250,8 +253,8 @@ namespace FenviVo.Grabber {
 						}
 						if(_showMotionIndication) {
 							try{
-								Graphics g = System.Drawing.Graphics.FromImage(tImg);
-								Image motionLogo = Image.FromFile(Util.WorkingDir + @"\res\motion.png");
+								using(Graphics g = System.Drawing.Graphics.FromImage(tImg))
+								using(Image motionLogo = Image.FromFile(Util.WorkingDir + @"\res\motion.png"))
 								// Anchored 5 pixels above the bottom edge, using the marker's own
 								// height.
 								g.DrawImage(motionLogo, 5, tImg.Height - motionLogo.Height - 5);
@@ -338,6 +341,11 @@ namespace FenviVo.Grabber {
 			// Any exception during disposal is swallowed so closing the panel cannot fail.
 			try{
 				if( disposing ) {
+					// A disposed panel leaves its grabber's events.
+					if(_grabber != null) {
+						_grabber.StateEventHandler		-= new GrabberStateEventHandler(this.OnGrabberStateEvent);
+						_grabber.EncoderEventHandler	-= new FrameEncoderEventHandler(OnEncoderEvent);
+					}
 					if (components != null) {
 						components.Dispose();
 					}
@@ -461,6 +469,7 @@ namespace FenviVo.Grabber {
 			if(DialogResult.OK == dlg.ShowDialog()) {
 				_grabControl.DistributeGrabberStatus(_grabber);
 			}
+			dlg.Dispose();
 		}
 		private void OnProfileAliasChanged(object source, EventArgs e) {
 			// Shows the profile alias as the title of the hosting container.

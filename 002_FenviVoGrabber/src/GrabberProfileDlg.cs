@@ -147,6 +147,13 @@ namespace FenviVo.Grabber
 		/// </summary>
 		public void OnGrabberStateEvent(object sender, GrabberStateEventArgs e)
 		{
+			// State events can arrive from a camera or the network thread: they are handed to the
+			// dialog's own thread.
+			if(InvokeRequired)
+			{
+				BeginInvoke(new GrabberStateEventHandler(OnGrabberStateEvent), new object[] { sender, e });
+				return;
+			}
 			switch(e.State)
 			{
 				case eGrabberState.Running:
@@ -252,8 +259,9 @@ namespace FenviVo.Grabber
 
 		private void EnableControls(bool enable)
 		{
-			// The folder button can be enabled only while capture is checked, so a state change
-			// cannot re-enable it with capture off.
+			// The editable groups follow the state. The folder button can be enabled only while
+			// capture is checked, so a state change cannot re-enable it with capture off.
+			_groupGeneral.Enabled = _groupAudio.Enabled = _groupBoxCapture.Enabled = _groupMotionDetection.Enabled = enable;
 			_btnCaptureDir.Enabled         = enable && _chkCapture.Checked;
 		}
 

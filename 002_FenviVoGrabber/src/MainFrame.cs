@@ -320,6 +320,10 @@ namespace FenviVo.Grabber
 			{
                 if (disposing)
 				{
+                    // A window that never started the Grabber, as a second instance, has no grab
+                    // control to let go.
+                    if (null != _grabControl)
+                    {
 		            _grabControl.ConnectivityChanged -= new ConnectivityEventHandler(this.OnConnectivityChanged);
                     _grabControl.UIReflectionRequired -= new FenviVo.Events.UICallbackEventHandler(this.OnUICallbackEvent);
 					
@@ -327,6 +331,7 @@ namespace FenviVo.Grabber
 	
                     GrabControl.DestroyInstance();
 					_grabControl = null;
+                    }
 					
                     _settings.Save();
 
@@ -493,7 +498,10 @@ namespace FenviVo.Grabber
             if (firstInstance)
                 Application.Run(mf);
             else
+            {
                 MessageBox.Show(LanguagePack.getInstance().getEntry(mf.Settings.Language).getEntry("one_instance_allowed"), LanguagePack.getInstance().getEntry(mf.Settings.Language).getEntry("info"), MessageBoxButtons.OK, MessageBoxIcon.Information);
+                mf.Dispose();
+            }
         }
 
         #region State change
@@ -551,8 +559,10 @@ namespace FenviVo.Grabber
 
                 base.WndProc(ref m);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Logger.WriteLog(ex.Message, Logger.LOG_ERRORS);
+                Logger.WriteLog(ex.StackTrace, Logger.LOG_ERRORS);
             }
         }
 
@@ -645,6 +655,9 @@ namespace FenviVo.Grabber
                                     {
                                         _menuItemSignOut.Enabled = true;
                                         ClearCenter();
+                                        // The tabs of an earlier sign-in go with their panels.
+                                        if (null != _tabControlGrabbers)
+                                            _tabControlGrabbers.Dispose();
 
                                         // Entry 0 is the capture card, so more than one entry
                                         // means at least one camera exists. Grabbers with a
@@ -653,10 +666,12 @@ namespace FenviVo.Grabber
                                         {
                                             _tabControlGrabbers = new TabControl();
                                             _tabControlGrabbers.Location = new Point(5, _imageHolderLogo.Height + 7);
-                                            // Throwaway panels are built with no grabber only to
-                                            // measure their size. The tab control gets 10 pixels
+                                            // A throwaway panel is built with no grabber only to
+                                            // measure its size. The tab control gets 10 pixels
                                             // of width and 15 of height on top of that.
-                                            _tabControlGrabbers.Size = new Size(new GrabberPanel(this, _grabControl, null).Width + 10, new GrabberPanel(this, _grabControl, null).Height + 15);
+                                            GrabberPanel measured = new GrabberPanel(this, _grabControl, null);
+                                            _tabControlGrabbers.Size = new Size(measured.Width + 10, measured.Height + 15);
+                                            measured.Dispose();
                                             _tabControlGrabbers.TabIndex = 0;
 
                                             // The window height is the logo height, the 7 pixel
@@ -707,6 +722,7 @@ namespace FenviVo.Grabber
                                         _menuItemSignOut.Enabled = false;
                                         ClearCenter();
                                         SetIcon(MainFrame.eStateIcon.error);
+                                        Controls.Add(_lblMessage);
                                         _lblMessage.Text = LanguagePack.getInstance().getEntry(Settings.Language).getEntry("connecting");
                                         Size = new System.Drawing.Size(MainFrame.WIDTH, MainFrame.UNSPECIFIED_STATE_HEIGHT);
                                         break;
@@ -816,7 +832,7 @@ namespace FenviVo.Grabber
                     break;
 
                 case GrabControl.eState.Unspecified:
-                    Text = LanguagePack.getInstance().getEntry(Settings.Language).getEntry("registration");
+                    strUser = LanguagePack.getInstance().getEntry(Settings.Language).getEntry("registration");
                     break;
             }
 

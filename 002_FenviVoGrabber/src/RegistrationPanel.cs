@@ -532,7 +532,8 @@ namespace FenviVo.Grabber
 				// Every field is written to the settings before the REGISTER event is raised,
 				// because the main window reads the user from the settings.
 				_mainFrame.Control.Settings.User.Guid = _mainFrame.Control.Settings.Guid;
-				_mainFrame.Control.Settings.User.Login = _txtLogin.Text + "@streaming.example";
+				// A login already carrying the domain, as the stored one filled in, is kept as it is.
+				_mainFrame.Control.Settings.User.Login = _txtLogin.Text.EndsWith("@streaming.example") ? _txtLogin.Text : _txtLogin.Text + "@streaming.example";
 				_mainFrame.Control.Settings.User.Password = _txtPassword.Text;
 				_mainFrame.Control.Settings.User.AccessType = (UserInfo.eAccessType)_cmbAccessType.SelectedIndex;
 				_mainFrame.Control.Settings.User.FirstName = _txtFirstName.Text;
@@ -557,9 +558,9 @@ namespace FenviVo.Grabber
 
 		private void Login()
 		{
-			// As in Register, the domain is appended to what the user typed. No check is made here
-			// for an empty name or password.
-			_mainFrame.Control.Settings.User.Login = _txtAuthLogin.Text + "@streaming.example";
+			// As in Register, the domain is appended to what the user typed unless it is there. No
+			// check is made here for an empty name or password.
+			_mainFrame.Control.Settings.User.Login = _txtAuthLogin.Text.EndsWith("@streaming.example") ? _txtAuthLogin.Text : _txtAuthLogin.Text + "@streaming.example";
 			_mainFrame.Control.Settings.User.Password = _txtAuthPassword.Text;
 			_mainFrame.HandleUIEvent(this, new FenviVo.Events.UIEventArgs(FenviVo.Events.UIEventArgs.eType.LOGIN));
 			SetEnabledMode(false);

@@ -81,8 +81,8 @@ namespace FenviVo.Grabber
 					XmlTextReader reader = new XmlTextReader(_fileName);
 					// With no resolver, external DTDs and entities are not fetched.
 					reader.XmlResolver = null;
-					xmlDoc.Load(reader);
-					reader.Close();
+					try { xmlDoc.Load(reader); }
+					finally { reader.Close(); }
 
 					// Fields are assigned directly, so loading raises no Modified event and leaves
 					// the dirty flag unchanged. An empty language stays empty here, unlike in the
@@ -156,8 +156,8 @@ namespace FenviVo.Grabber
 				colorSchemeNode.AppendChild(tempElement);
 
 				XmlTextWriter writer = new XmlTextWriter(_fileName, System.Text.Encoding.UTF8);
-				xmlDoc.Save(writer);
-				writer.Close();
+				try { xmlDoc.Save(writer); }
+				finally { writer.Close(); }
 
 				// Cleared only after a successful write, so a failed save stays pending for the
 				// finalizer.

@@ -442,6 +442,9 @@ namespace FenviVo.Viewer
 					// A null reader means the format is not supported, which gives the
 					// "incompatible format" popup. Start returning false gives the "invalid file"
 					// popup.
+					// The reader of a file that played to its end is let go first.
+					if (_reader != null)
+						_reader.Stop();
 					_reader = CaptureFileReaderFactory.GetInstance(_file);
 
 					if (_reader != null)
@@ -526,6 +529,14 @@ namespace FenviVo.Viewer
 				_player.Stop();
 
 			SetState(eState.stopped);
+
+			// The reader thread ends on its next read and is waited for, so it can neither read
+			// the next file's reader nor stop its playback.
+			if (_runner != null)
+			{
+				_runner.Join();
+				_runner = null;
+			}
 		}
 
 		/// <summary>
@@ -596,10 +607,12 @@ namespace FenviVo.Viewer
 						}
 						else if (_state == eState.paused)
 						{
-							// A paused thread sleeps until SetState calls ResumeRunner, which
-							// interrupts it. The interrupt exception is caught below, so the loop
-							// goes on and reads the new state.
-							Thread.Sleep(Timeout.Infinite);
+							// A paused thread sleeps while the state stays paused, until SetState
+							// calls ResumeRunner, which interrupts it. The interrupt exception is
+							// caught below, so the loop goes on and reads the new state. A resume
+							// that comes just before the sleep is seen after one short step.
+							while (_state == eState.paused)
+								Thread.Sleep(50);
 						}
 						else if (_state == eState.forwarding || _state == eState.rewinding)
 						{
@@ -624,14 +637,21 @@ namespace FenviVo.Viewer
 			}
 			catch(Exception ex)
 			{
-				ex = ex;
+				Logger.WriteLog(ex.Message, Logger.LOG_ERRORS);
+				Logger.WriteLog(ex.StackTrace, Logger.LOG_ERRORS);
 			}
 
 			// The loop ended at end of file, on a failed read or on an exception. The picture is
-			// cleared and the buttons go back to the stopped layout.
+			// cleared and the buttons go back to the stopped layout, on the window's thread and
+			// only while this is still the reader thread.
 			_renderer.SetImage(null);
 
-			SetState(eState.stopped);
+			Thread self = Thread.CurrentThread;
+			MethodInvoker stop = delegate { if (_runner == self) SetState(eState.stopped); };
+			if (InvokeRequired)
+				BeginInvoke(stop);
+			else
+				stop();
 		}
 
 		/// <summary>
@@ -674,10 +694,17 @@ namespace FenviVo.Viewer
 					// Each image is scaled to the renderer size before it is shown.
 					_renderer.SetImage(FenviVo.Generic.Util.Scale(image, _renderer.Width, _renderer.Height));
 
-					// Update slider value
-					_slider.Value = ((_reader != null) ?  (int) _reader.CurrentFrame:0);
+					// Update slider value and status, on the window's thread
+					MethodInvoker showPosition = delegate
+					{
+						_slider.Value = ((_reader != null) ?  (int) _reader.CurrentFrame:0);
 
-					SetStatusMessage();
+						SetStatusMessage();
+					};
+					if (InvokeRequired)
+						BeginInvoke(showPosition);
+					else
+						showPosition();
 					break;
 				}
 				case eFrameFormat.MuLaw:
@@ -763,11 +790,20 @@ namespace FenviVo.Viewer
 			}
 		}
 
+		private delegate void StateHandler(eState state);
+
 		/// <summary>
 		/// Set state
 		/// </summary>
 		private void SetState(eState state)
 		{
+			// The reader thread's state changes are handed to the window's thread.
+			if (InvokeRequired)
+			{
+				BeginInvoke(new StateHandler(SetState), new object[] { state });
+				return;
+			}
+
 			// The new state is stored before the runner is woken, so the woken thread reads the
 			// new state and not the old one.
 			_state = state;

@@ -41,8 +41,8 @@ namespace FenviVo.Viewer {
 				try {
 				XmlTextReader reader = new XmlTextReader(_fileName);
 				reader.XmlResolver = null;
-				doc.Load(reader);
-				reader.Close();
+				try { doc.Load(reader); }
+				finally { reader.Close(); }
 
 				_lang = Util.GetXmlNodeData  (doc, "/viewer/language", "en");
 				// The stored version is read but nothing acts on it; Save always writes VERSION.
@@ -73,8 +73,8 @@ namespace FenviVo.Viewer {
 				doc.DocumentElement.AppendChild (dirNode);
 
 				XmlTextWriter writer = new XmlTextWriter(_fileName, Encoding.UTF8);
-				doc.Save(writer);
-				writer.Close();
+				try { doc.Save(writer); }
+				finally { writer.Close(); }
 
 				_isModified = false;
 				result = true;

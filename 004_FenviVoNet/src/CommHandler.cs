@@ -36,20 +36,23 @@ namespace FenviVo.Net
 
 		protected void NotifyNetEventListeners(NetEventArgs e)
 		{
-			if (NetEventHandler != null)
-				NetEventHandler(this, e);
+			NetEventHandler handler = NetEventHandler;
+			if (handler != null)
+				handler(this, e);
 		}
 
 		protected void NotifyErrorEventListeners(ErrorEventArgs e)
 		{
-			if (ErrorEventHandler != null)
-				ErrorEventHandler(this, e);
+			ErrorEventHandler handler = ErrorEventHandler;
+			if (handler != null)
+				handler(this, e);
 		}
 
 		protected void NotifyInternalEventListeners(InternalEventArgs e)
 		{
-			if (InternalEventHandler != null)
-				InternalEventHandler(this, e);
+			InternalEventHandler handler = InternalEventHandler;
+			if (handler != null)
+				handler(this, e);
 		}
 
 		protected virtual bool StartThreads()

@@ -37,6 +37,7 @@ namespace FenviVo.Net
 					byte[] buf = new byte[2];
 					ok = (socket.Receive(buf) == buf.Length && System.Text.Encoding.ASCII.GetString(buf) == "OK");
 					this._connectedEvent.Set();
+					socket.Close();
 				}
 			} catch (Exception exc)
 			{

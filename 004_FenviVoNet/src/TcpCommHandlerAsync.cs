@@ -183,7 +183,7 @@ namespace FenviVo.Net
 			return ok;
 		}
 
-		private ManualResetEvent _ready = new ManualResetEvent(true);
+		private AutoResetEvent _ready = new AutoResetEvent(true);
 
 		protected void OnSend(IAsyncResult ar)
 		{
@@ -204,6 +204,9 @@ namespace FenviVo.Net
 			{
 				Logger.WriteLog(this.ToString() + exc.Message, 1UL);
 				Logger.WriteLog(this.ToString() + exc.StackTrace, 1UL);
+				// a failed send closes the handler, as a failed Send does, and lets the next Send answer
+				this.UnInit();
+				this._ready.Set();
 				if (this._owner != null)
 					this._owner.RemoveFromList(this);
 			}
@@ -234,6 +237,7 @@ namespace FenviVo.Net
 						Logger.WriteLog(this.ToString() + exc.StackTrace, 1UL);
 					}
 					this.UnInit();
+					this._ready.Set();
 					if (this._owner != null)
 						this._owner.RemoveFromList(this);
 				}

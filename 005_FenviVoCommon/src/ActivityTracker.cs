@@ -52,7 +52,7 @@ namespace FenviVo.Common
 										body	+= "&";
 									}
 
-									body			+= string.Format( @"{0}={1}", key, data[ key ] );
+									body			+= string.Format( @"{0}={1}", key, Uri.EscapeDataString( Convert.ToString( data[ key ] ) ) );
 								}
 
 								HttpWebRequest	req			= (HttpWebRequest)WebRequest.Create( url );
@@ -86,9 +86,12 @@ namespace FenviVo.Common
 
 		public static void Log( string url, int timeout, ActivityEvent ev )
 		{
-			if( _this == null )
+			lock( typeof( ActivityTracker ) )
 			{
-				_this = new ActivityTracker();
+				if( _this == null )
+				{
+					_this = new ActivityTracker();
+				}
 			}
 
 			_this._queue.Enqueue( new LoggerThreadMessage( LoggerThreadMessage.TM_LOG, url, timeout, ev ) );

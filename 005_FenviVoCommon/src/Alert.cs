@@ -163,16 +163,16 @@ namespace FenviVo.Common
 				// create icon
 				sChild					= doc.CreateElement( @"icon" );
 				sChild.InnerText		= Util.ByteArray2HexString( _icon, @"" );
-				doc.DocumentElement.AppendChild( sChild );
+				sNode.AppendChild( sChild );
 				
 				// create duration
 				sChild					= doc.CreateElement( @"duration" );
 				sChild.InnerText		= _duration.ToString();
-				doc.DocumentElement.AppendChild( sChild );
+				sNode.AppendChild( sChild );
 
 				// create recipients
 				sRecipsNode				= doc.CreateElement( @"recipients" );
-				doc.DocumentElement.AppendChild( sRecipsNode );
+				sNode.AppendChild( sRecipsNode );
 
 				foreach( string user in _recipients )
 				{
@@ -231,6 +231,7 @@ namespace FenviVo.Common
 			{
 				Logger.WriteLog( e.Message, 1 );
 				Logger.WriteLog( e.StackTrace, 1 );
+				throw;
 			}
 		}
 	}

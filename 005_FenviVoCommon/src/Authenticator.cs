@@ -36,7 +36,7 @@ namespace FenviVo.Common
 
 		public bool Authenticate( string login, byte[] challengeResponse )
 		{
-			if( _user != null && Indentify( login ) )
+			if( _user != null && Indentify( login ) && _user.Login == login )
 			{
 				byte[] cr				= CreateChallengeResponse( _user.Password, _user.Challenge );
 				return Util.CompareByteArrays( cr, challengeResponse );

@@ -119,8 +119,8 @@ namespace FenviVo.Common
                 // A null resolver stops external resources referenced by the file from being
                 // fetched.
                 reader.XmlResolver = null;
-                doc.Load(reader);
-                reader.Close();
+                try { doc.Load(reader); }
+                finally { reader.Close(); }
 
                 XmlNodeList nodel = doc.SelectNodes("/languages/language");
                 // Entries are never cleared, so loading a file that repeats an id already held
@@ -1174,11 +1174,23 @@ namespace FenviVo.Common
             try
             {
                 Image img = Image.FromFile(_bgImage);
+                if (null != this.BackgroundImage) this.BackgroundImage.Dispose();
                 this.BackgroundImage = img;
                 this.Size = new System.Drawing.Size(img.Width, img.Height);
             }
             catch (Exception) { }
 
+            // A link popup's handlers and styling are taken off first, so the next popup starts plain.
+            _imageHolder.MouseHover -= new EventHandler(this.OnUrlMouseHover);
+            _imageHolder.MouseLeave -= new EventHandler(this.OnUrlMouseLeave);
+            _imageHolder.Click -= new EventHandler(this.OnUrlClick);
+            _lblNotification.Click -= new EventHandler(this.OnUrlClick);
+            _lblNotification.MouseHover -= new EventHandler(this.OnUrlMouseHover);
+            _lblNotification.MouseLeave -= new EventHandler(this.OnUrlMouseLeave);
+            _lblNotification.Font = new Font(_lblNotification.Font, FontStyle.Regular);
+            _lblNotification.ResetForeColor();
+
+            Image oldIcon = _imageHolder.Image;
             try
             {
                 switch(_notification.Type)
@@ -1187,8 +1199,7 @@ namespace FenviVo.Common
                     case Notification.eType.tWarning: _imageHolder.Image = Image.FromFile(Util.WorkingDir + "\\res\\warning.png");  break;
                     case Notification.eType.tInfo:    _imageHolder.Image = Image.FromFile(Util.WorkingDir + "\\res\\info.png");     break;
                     case Notification.eType.tQuestion:_imageHolder.Image = Image.FromFile(Util.WorkingDir + "\\res\\question.png"); break;
-                    // Handlers are attached on every Popup call with this type, and nothing shown
-                    // here ever detaches them.
+                    // Handlers are attached for this type only; they were taken off above.
                     case Notification.eType.tUrlLink: 
                     _imageHolder.Image = Image.FromFile(Util.WorkingDir + "\\res\\url_link.png");
                     _imageHolder.MouseHover += new EventHandler(this.OnUrlMouseHover);
@@ -1203,6 +1214,7 @@ namespace FenviVo.Common
                 }
             }
             catch (Exception) { }
+            if (null != oldIcon && oldIcon != _imageHolder.Image) oldIcon.Dispose();
 
             //notification text
             switch(_notification.Type)
@@ -1373,7 +1385,8 @@ namespace FenviVo.Common
             {
                 // Places the form at the bottom-right of the primary working area with a 5-pixel
                 // margin. This is done for hiding as well as showing.
-                this.Location = new System.Drawing.Point(System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Width - this.Width - 5, System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Height - this.Height - 5);
+                // The form itself is changed on its own thread, through BeginInvoke.
+                this.BeginInvoke(new MethodInvoker(delegate { this.Location = new System.Drawing.Point(System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Width - this.Width - 5, System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Height - this.Height - 5); }));
 
                 // The thread name carries the show flag as "True" or "False", as set by ShowWindow
                 // before Start. Any other name makes Parse throw, and the outer catch then ends
@@ -1383,7 +1396,7 @@ namespace FenviVo.Common
                 //show
                 if (show)
                 {
-                    SetForegroundWindow(this.Handle);
+                    this.BeginInvoke(new MethodInvoker(delegate { SetForegroundWindow(this.Handle); }));
                 }
 
 
@@ -1395,7 +1408,8 @@ namespace FenviVo.Common
                 {
                     // Showing ramps opacity from 0.00 to 1.00 in steps of 0.05, and hiding ramps
                     // from 1.00 to 0.00.
-                    this.Opacity = show ? ((double)opacity)/100 :  (1 - ((double)opacity)/100);
+                    double stepOpacity = show ? ((double)opacity)/100 :  (1 - ((double)opacity)/100);
+                    this.BeginInvoke(new MethodInvoker(delegate { this.Opacity = stepOpacity; }));
                     try
                     {
                         Thread.Sleep(sleepInterval);
@@ -1441,7 +1455,7 @@ namespace FenviVo.Common
             try
             {
                 // Aborts any fade still running and parks the form below the primary screen, so
-                // two threads never change Opacity at once.
+                // two fades never change Opacity at once.
                 if (null != _thrdPopup)
                 {
                     _thrdPopup.Abort();

@@ -128,8 +128,8 @@ namespace FenviVo.Common
 				try
 				{
 					XmlTextReader reader = new XmlTextReader(_fileName);
-					doc.Load(reader);
-					reader.Close();
+					try { doc.Load(reader); }
+					finally { reader.Close(); }
 
 					// The document is turned back into text so that reading a file and LoadFromXml
 					// share one parser.
@@ -166,8 +166,8 @@ namespace FenviVo.Common
 				if (res)
 				{
 					XmlTextWriter writer = new XmlTextWriter(_fileName, Encoding.UTF8);
-					doc.Save(writer);
-					writer.Close();
+					try { doc.Save(writer); }
+					finally { writer.Close(); }
 					_isModified = false;
 				}
 				else

@@ -58,14 +58,17 @@ namespace FenviVo.Common
 
 		protected override void OnPaint(PaintEventArgs e)
 		{
-			// The back buffer is created at the control size of the first paint and then reused.
-			if (_backBuffer == null)
+			// The back buffer is created at the control size and made anew when the size changes.
+			if (_backBuffer == null || _backBuffer.Size != this.Size)
+			{
+				if (_backBuffer != null) _backBuffer.Dispose();
 				_backBuffer = new Bitmap(this.Width, this.Height);
+			}
 			
 			System.Drawing.Graphics gr = System.Drawing.Graphics.FromImage(_backBuffer);
 			
 			// clear
-			gr.FillRectangle(new SolidBrush(Color.Black), 0, 0, this.Width, this.Height);
+			gr.FillRectangle(Brushes.Black, 0, 0, this.Width, this.Height);
 			if (_img != null)
 			{
 				// The image is centred: a 320x240 image in a 352x288 control is drawn at (16,24).
@@ -73,7 +76,7 @@ namespace FenviVo.Common
 				gr.DrawImage(_img, (this.Width - _img.Width) / 2, (this.Height - _img.Height) / 2);
 				// The width and height are reduced by 1 so the one-pixel frame lies on the image's
 				// edge pixels.
-				gr.DrawRectangle(new Pen(Color.FromKnownColor(KnownColor.ControlDarkDark), 1), (this.Width - _img.Width) / 2, (this.Height - _img.Height) / 2, _img.Width - 1, _img.Height - 1); 
+				gr.DrawRectangle(SystemPens.ControlDarkDark, (this.Width - _img.Width) / 2, (this.Height - _img.Height) / 2, _img.Width - 1, _img.Height - 1); 
 			}
 
 			gr.Dispose();

@@ -59,8 +59,8 @@ namespace FenviVo.Common
 				try
 				{
 					XmlTextReader reader = new XmlTextReader(_fileName);
-					doc.Load(reader);
-					reader.Close();
+					try { doc.Load(reader); }
+					finally { reader.Close(); }
 
 					res = FromXmlNode(doc.InnerXml);
 				}
@@ -94,8 +94,8 @@ namespace FenviVo.Common
 				if (res)
 				{
 					XmlTextWriter writer = new XmlTextWriter(_fileName, Encoding.UTF8);
-					doc.Save(writer);
-					writer.Close();
+					try { doc.Save(writer); }
+					finally { writer.Close(); }
 					_isModified = false;
 				}
 				else

@@ -60,9 +60,9 @@ namespace FenviVo.Common
 		private void CreateDefaultPolicy()
 		{
 			_serviceTypes.Clear();
-			_serviceTypes.Add(UserInfo.eServiceType.basic, new Yield(1,  1,  56, 10, 30, 1.99F));
-			_serviceTypes.Add(UserInfo.eServiceType.advanced, new Yield(2,  2, 100, 20, 60, 3.99F));
-			_serviceTypes.Add(UserInfo.eServiceType.premium, new Yield(5,  5, 150, 30, 70, 5.99F));
+			_serviceTypes.Add((int)UserInfo.eServiceType.basic, new Yield(1,  1,  56, 10, 30, 1.99F));
+			_serviceTypes.Add((int)UserInfo.eServiceType.advanced, new Yield(2,  2, 100, 20, 60, 3.99F));
+			_serviceTypes.Add((int)UserInfo.eServiceType.premium, new Yield(5,  5, 150, 30, 70, 5.99F));
 		}
 
 		public bool Save(string file)
@@ -74,11 +74,11 @@ namespace FenviVo.Common
 				serviceList.LoadXml("<service_list></service_list>");
 				foreach(int key in _serviceTypes.Keys)
 				{
-					((Yield)_serviceTypes.GetByIndex(key)).ToXmlNode(serviceList, serviceList.DocumentElement, (UserInfo.eServiceType)key);
+					((Yield)_serviceTypes[key]).ToXmlNode(serviceList, serviceList.DocumentElement, (UserInfo.eServiceType)key);
 				}
 				XmlTextWriter writer = new XmlTextWriter(file, System.Text.Encoding.UTF8);
-				serviceList.Save(writer);
-				writer.Close();
+				try { serviceList.Save(writer); }
+				finally { writer.Close(); }
 				res = true;
 			}
 			catch(Exception ex)
@@ -94,9 +94,8 @@ namespace FenviVo.Common
 		{
 			try
 			{
-				// GetByIndex uses position, not key, so this lookup holds only while the keys run
-				// 0, 1, 2… with no gaps. Any failure returns a new Yield.
-				return (Yield)_serviceTypes.GetByIndex((int)serviceType);
+				// The lookup is by key; a service type with no entry, or any failure, returns a new Yield.
+				return (Yield)_serviceTypes[(int)serviceType] ?? new Yield();
 			}
 			catch (Exception)
 			{

@@ -113,6 +113,13 @@ namespace FenviVo.Tests
 				Assert.Equal(Color.Red.ToArgb(), frame.Settings.ColorIdle.ToArgb());
 				Assert.False(frame.Control.Settings.CheckForUpdate);
 				dlg.Dispose();
+
+				// the sign-in field shows the stored login, which signs in as it is
+				frame.Control.Settings.User.Login = "hal@streaming.example";
+				RegistrationPanel reg = Get<RegistrationPanel>(frame, "_registrationPanel");
+				reg.InitAuthInfo();
+				Call(reg, "OnBtnLogin");
+				Assert.Equal("hal@streaming.example", frame.Control.Settings.User.Login);
 				Close(frame);
 			}
 		}
@@ -136,6 +143,14 @@ namespace FenviVo.Tests
 				Assert.False(Get<Control>(panel, "_btnStart").Enabled);
 				Call(panel, "OnBtnStop");
 				Assert.True(Get<Control>(panel, "_btnStart").Enabled);
+
+				// the profile cannot be edited while the camera is on its way
+				GrabberProfileDlg profile = new GrabberProfileDlg(f.Control, g);
+				profile.OnGrabberStateEvent(g, new GrabberStateEventArgs(g.Profile.Mode, eGrabberState.Starting));
+				Assert.False(Get<Control>(profile, "_txtAlias").Enabled);
+				profile.OnGrabberStateEvent(g, new GrabberStateEventArgs(g.Profile.Mode, eGrabberState.Idle));
+				Assert.True(Get<Control>(profile, "_chkMotionDetection").Enabled);
+				profile.Dispose();
 				panel.Dispose();
 				Close(frame);
 			}

@@ -96,6 +96,29 @@ namespace FenviVo.Tests
 			Assert.False(client.IsActive);
 			listener.Stop();
 		}
+
+		[Fact]
+		public void ASendThatFailsLaterClosesTheHandlerAndTheNextSendAnswers()
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			TcpClient peer = new TcpClient();
+			peer.Connect(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port);
+			TcpCommHandlerAsync server = new TcpCommHandlerAsync(new TcpClientEx(listener.AcceptSocket()));
+			server.Owner = this;
+			// the peer resets the connection
+			peer.Client.LingerState = new LingerOption(true, 0);
+			peer.Close();
+			Thread.Sleep(200);
+
+			Assert.True(server.Send(new byte[] { 1 }));
+			Assert.True(_removed.WaitOne(5000));
+			Task<bool> next = Task.Run(() => server.Send(new byte[] { 2 }));
+			Assert.True(next.Wait(5000), "the next send hangs");
+			Assert.False(next.Result);
+			Assert.False(server.IsActive);
+			listener.Stop();
+		}
 	}
 
 	public class ConnectivityTests
