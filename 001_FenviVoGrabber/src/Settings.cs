@@ -331,11 +331,13 @@ namespace FenviVo.Grabber
 						}
 						else
 						{
+							if (key != null) key.Close();
 							key = Registry.LocalMachine.CreateSubKey(REG_KEY_FENVIVO_GRABBER);
 							// Creates the ID once per machine; later reads return the same value.
 							key.SetValue(REG_VALUE_GUID, System.Guid.NewGuid().ToString().ToUpper());
 							guid = new Guid((string)key.GetValue(REG_VALUE_GUID));
 						}
+						key.Close();
 						return guid;
 				}
 				catch(Exception)
