@@ -439,12 +439,12 @@ namespace FenviVo.Viewer
 				// the player stopped.
 				if (_file.Length > 0)
 				{
-					// A null reader means the format is not supported, which gives the
-					// "incompatible format" popup. Start returning false gives the "invalid file"
-					// popup.
 					// The reader of a file that played to its end is let go first.
 					if (_reader != null)
 						_reader.Stop();
+					// A null reader means the format is not supported, which gives the
+					// "incompatible format" popup. Start returning false gives the "invalid file"
+					// popup.
 					_reader = CaptureFileReaderFactory.GetInstance(_file);
 
 					if (_reader != null)
