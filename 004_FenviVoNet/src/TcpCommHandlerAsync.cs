@@ -220,7 +220,6 @@ namespace FenviVo.Net
 				try 
 				{
 					this._ready.WaitOne();
-					this._ready.Reset();
 					byte[] dataToSend = new byte[4+msg.Length];
 					byte[] lenInByteArray = System.BitConverter.GetBytes(msg.Length);
 					Util.CopyArray(lenInByteArray, 0, dataToSend, 0, lenInByteArray.Length);
