@@ -83,47 +83,4 @@ namespace FenviVo.Common
 			return true;
 		}
 	}
-
-	/// <summary>
-	/// The XML half of PermissionResponse, which the server writes and the client reads.
-	/// </summary>
-	public partial class PermissionResponse
-	{
-		public bool ToXmlNode(XmlDocument doc, XmlNode parent)
-		{
-			XmlNode root = doc.CreateElement("permission-response");
-			parent.AppendChild(root);
-			Util.AddXmlNode(root, "cam", _cam.ToString().ToUpper());
-			Util.AddXmlNode(root, "success", _success.ToString());
-			Util.AddXmlNode(root, "description", _description);
-			Util.AddXmlNode(root, "level", _level.ToString());
-			Util.AddXmlNode(root, "action", _action.ToString());
-			if (_param != null)
-				Util.AddXmlNode(root, "param", _param.ToString());
-			return true;
-		}
-
-		private void FromXmlNode(string xml)
-		{
-			try
-			{
-				XmlDocument doc = new XmlDocument();
-				doc.XmlResolver = null;
-				doc.LoadXml(xml);
-				XmlNode root = doc.DocumentElement;
-				_cam = new Guid(Util.GetXmlNodeData(root, "cam", Guid.Empty.ToString()));
-				_success = Util.GetXmlNodeData(root, "success", false);
-				_description = Util.GetXmlNodeData(root, "description");
-				_level = (eLevel)Enum.Parse(typeof(eLevel), Util.GetXmlNodeData(root, "level", "none"));
-				_action = (PermissionRequest.eAction)Enum.Parse(typeof(PermissionRequest.eAction), Util.GetXmlNodeData(root, "action", "view"));
-				XmlNode param = Util.GetXmlNode(root, "param");
-				_param = (param == null) ? null : param.InnerText;
-			}
-			catch (Exception e)
-			{
-				Logger.WriteLog(e.Message, LoggingEvents.InternalError);
-				Logger.WriteLog(e.StackTrace, LoggingEvents.InternalError);
-			}
-		}
-	}
 }
