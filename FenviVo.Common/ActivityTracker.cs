@@ -75,8 +75,8 @@ namespace FenviVo.Common
 						}
 						catch( Exception ex )
 						{
-							Logger.WriteLog( ex.Message, 1 );  
-							Logger.WriteLog( ex.StackTrace, 1 );
+							Logger.WriteLog( ex.Message, Logger.LOG_ERRORS );  
+							Logger.WriteLog( ex.StackTrace, Logger.LOG_ERRORS );
 						}
 						break;
 					}
@@ -101,7 +101,7 @@ namespace FenviVo.Common
 		{
 			if( _this != null )
 			{
-				_this._queue.Enqueue( new LoggerThreadMessage( 1 ) );
+				_this._queue.Enqueue( new LoggerThreadMessage( ThreadQueue.TM_QUIT ) );
 				_this._worker.Join();
 				_this = null;
 			}

@@ -184,8 +184,8 @@ namespace FenviVo.Common
 			}
 			catch( Exception e )
 			{
-				Logger.WriteLog( e.Message, 1 );
-				Logger.WriteLog( e.StackTrace, 1 );
+				Logger.WriteLog( e.Message, Logger.LOG_ERRORS );
+				Logger.WriteLog( e.StackTrace, Logger.LOG_ERRORS );
 
 				return false;
 			}
@@ -229,8 +229,8 @@ namespace FenviVo.Common
 			}
 			catch( Exception e )
 			{
-				Logger.WriteLog( e.Message, 1 );
-				Logger.WriteLog( e.StackTrace, 1 );
+				Logger.WriteLog( e.Message, Logger.LOG_ERRORS );
+				Logger.WriteLog( e.StackTrace, Logger.LOG_ERRORS );
 				throw;
 			}
 		}

@@ -48,7 +48,7 @@ namespace FenviVo.Common
 		{
 			try
 			{
-			Logger.WriteLog( @"challenge: " + Util.ByteArray2HexString( challenge, @"" ), 8 );
+			Logger.WriteLog( @"challenge: " + Util.ByteArray2HexString( challenge, @"" ), Logger.LOG_INET );
 
 			HashAlgorithm	ha		= new SHA1CryptoServiceProvider();
 			CryptoStream	cs		= new CryptoStream(System.IO.Stream.Null, ha, CryptoStreamMode.Write);
@@ -61,8 +61,8 @@ namespace FenviVo.Common
 			}
 			catch( Exception ex )
 			{
-				Logger.WriteLog( ex.Message, 1 );
-				Logger.WriteLog( ex.StackTrace, 1 );
+				Logger.WriteLog( ex.Message, Logger.LOG_ERRORS );
+				Logger.WriteLog( ex.StackTrace, Logger.LOG_ERRORS );
 
 				return null;
 			}

@@ -170,8 +170,6 @@ namespace FenviVo.Common
 					finally { writer.Close(); }
 					_isModified = false;
 				}
-				else
-					res = false;
 			}
 			catch (Exception ex)
 			{

@@ -176,7 +176,7 @@ namespace FenviVo.Grabber
 			_lblProduct.Text = String.Format("{0} {1}.{2}", LanguagePack.getInstance().getEntry(_mainFrame.Settings.Language).getEntry("app"), _mainFrame.Control.Version.Major, _mainFrame.Control.Version.Minor);
 			// Only logins ending in "@streaming.example" are shown, undecorated. Any other login
 			// shows "Unknown".
-			_lblUser.Text =  ((Credentials)_mainFrame.Control.Settings.User).Login.EndsWith("@streaming.example")? Util.UndecorateLogin(((Credentials)_mainFrame.Control.Settings.User).Login) : "Unknown";
+			_lblUser.Text =  _mainFrame.Control.Settings.User.Login.EndsWith("@streaming.example")? Util.UndecorateLogin(_mainFrame.Control.Settings.User.Login) : "Unknown";
             _lblProductLabel.Text = LanguagePack.getInstance().getEntry(_mainFrame.Settings.Language).getEntry("product");
             _lblUserLabel.Text = LanguagePack.getInstance().getEntry(_mainFrame.Settings.Language).getEntry("user");
             _lblHomepageLink.Text = LanguagePack.getInstance().getEntry(_mainFrame.Settings.Language).getEntry("home_url");

@@ -58,7 +58,7 @@ namespace FenviVo.Grabber
         /// Private message id taken from the WM_USER range (WM_USER + 1) so it cannot clash with
         /// system messages.
         /// </summary>
-        private const int WM_UI_CALLBACK = 0x0400 + 1;
+        private const int WM_UI_CALLBACK = WM_USER + 1;
         private const int WM_SYSCOMMAND = 0x0112;
         private const int SC_MINIMIZE = 0xF020;
         
@@ -204,7 +204,7 @@ namespace FenviVo.Grabber
             {
                 // The login is URL-escaped and null becomes empty, so the query string is always
                 // well formed.
-                Process.Start(string.Format("{0}?login={1}", _grabControl.Settings.ClientSettings.RechargeUrl, Uri.EscapeDataString(((Credentials)_grabControl.Settings.User).Login ?? "")));
+                Process.Start(string.Format("{0}?login={1}", _grabControl.Settings.ClientSettings.RechargeUrl, Uri.EscapeDataString(_grabControl.Settings.User.Login ?? "")));
             }
             catch (System.Exception ex)
             { 
@@ -572,7 +572,7 @@ namespace FenviVo.Grabber
             {
                 if (e is FenviVo.Events.UICallbackEventArgs)
                 {
-                    FenviVo.Events.UICallbackEventArgs ucea = (FenviVo.Events.UICallbackEventArgs)(object)e;
+                    FenviVo.Events.UICallbackEventArgs ucea = (FenviVo.Events.UICallbackEventArgs)e;
 
                     switch (ucea.Type)
                     {
@@ -787,7 +787,7 @@ namespace FenviVo.Grabber
                 }
                 if (e is FenviVo.Net.ConnectivityEventArgs)
                 {
-                    FenviVo.Net.ConnectivityEventArgs cea = (FenviVo.Net.ConnectivityEventArgs)(object)e;
+                    FenviVo.Net.ConnectivityEventArgs cea = (FenviVo.Net.ConnectivityEventArgs)e;
 
                     // The icon is chosen by the numeric value of Level. The array order high, med,
                     // low, none must match that enum.
@@ -816,7 +816,7 @@ namespace FenviVo.Grabber
             switch (state)
             {
                 case GrabControl.eState.Registered:
-                    strUser = Util.UndecorateLogin(((Credentials)_grabControl.Settings.User).Login);
+                    strUser = Util.UndecorateLogin(_grabControl.Settings.User.Login);
                     break;
 
                 case GrabControl.eState.Connecting:
@@ -980,7 +980,7 @@ namespace FenviVo.Grabber
                 // Six steps of 0.2: opacity 0, 0.2 ... 1.0 when showing, and the reverse when
                 // hiding.
                 for (int i = 0; i <= 100; i = i + 20)
-                    this.Opacity = show ? (double)i / 100.0 : (1.0 - (double)i / 100.0);
+                    this.Opacity = show ? i / 100.0 : (1.0 - i / 100.0);
             }
 
             if (!show)
@@ -1013,7 +1013,7 @@ namespace FenviVo.Grabber
                 foreach (TabPage page in _tabControlGrabbers.TabPages)
                     if (1 == page.Controls.Count)
                         if (page.Controls[0].GetType().Equals(typeof(GrabberPanel)))
-                            ((GrabberPanel)(object)page.Controls[0]).InitLabels();
+                            ((GrabberPanel)page.Controls[0]).InitLabels();
 
             if (null != _registrationPanel)
             {

@@ -16,7 +16,7 @@ namespace FenviVo.Grabber
 		public static RegistrationState GetInstance()
 		{
 			if (_this == null) 
-			(_this) = new RegistrationState (GrabControl.eState.Unspecified);
+			_this = new RegistrationState (GrabControl.eState.Unspecified);
 			return _this;
         }
 		#endregion
@@ -66,7 +66,7 @@ namespace FenviVo.Grabber
 						// dropped without any UI feedback.
 						if (msg.IsValid && eOriginatorType.Server == msg.OriginatorType)
 						{
-							(_app as GrabControl).HandlePingReply(msg);
+							_app.HandlePingReply(msg);
 						}
 					}
 					break;

@@ -53,7 +53,6 @@ namespace FenviVo.Grabber
 			}
 
 			Logger.Type = _clientSettings.LogLevel;
-			Logger.Type = _clientSettings.LogLevel;
 			Logger.Url  = (_clientSettings.WebLog) ? _clientSettings.LogUrl : "";
 		}
 
@@ -91,8 +90,7 @@ namespace FenviVo.Grabber
 
 					// Files without a version node count as version 1, where the password is
 					// stored as plain text.
-					int version = 1;
-					version = Util.GetXmlNodeData(document, "/grab/version", version);					
+					int version = Util.GetXmlNodeData(document, "/grab/version", 1);					
 
 					_user = new UserInfo(Util.GetXmlNodeData(document, "/grab/user_inf/login"), Util.GetXmlNodeData(document, "/grab/user_inf/psw"), Guid);
 					_user.Level = UserInfo.eLevel.User;

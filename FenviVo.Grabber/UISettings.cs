@@ -87,15 +87,15 @@ namespace FenviVo.Grabber
 					// Fields are assigned directly, so loading raises no Modified event and leaves
 					// the dirty flag unchanged. An empty language stays empty here, unlike in the
 					// setter. Each colour lookup passes the current value as its fallback.
-					_lang = Generic.Util.GetXmlNodeData(xmlDoc, "/"+NODE_SYSADMIN_UI+"/"+NODE_LANGUAGE, @"");
-					_colorIdle = StringToColor(Generic.Util.GetXmlNodeData(xmlDoc, "/"+NODE_SYSADMIN_UI+"/"+NODE_COLOR_SCHEME+"/"+NODE_IDLE, ColorToString(_colorIdle)));
-					_colorStopping = StringToColor(Generic.Util.GetXmlNodeData(xmlDoc, "/"+NODE_SYSADMIN_UI+"/"+NODE_COLOR_SCHEME+"/"+NODE_STOPPING, ColorToString(_colorStopping)));
-					_colorPreprosess = StringToColor(Generic.Util.GetXmlNodeData(xmlDoc, "/"+NODE_SYSADMIN_UI+"/"+NODE_COLOR_SCHEME+"/"+NODE_PREPROCESS, ColorToString(_colorPreprosess)));
-					_colorStarting = StringToColor(Generic.Util.GetXmlNodeData(xmlDoc, "/"+NODE_SYSADMIN_UI+"/"+NODE_COLOR_SCHEME+"/"+NODE_STARTING, ColorToString(_colorStarting)));
-					_colorRunning = StringToColor(Generic.Util.GetXmlNodeData(xmlDoc, "/"+NODE_SYSADMIN_UI+"/"+NODE_COLOR_SCHEME+"/"+NODE_RUNNING, ColorToString(_colorRunning)));
-					_colorPaused = StringToColor(Generic.Util.GetXmlNodeData(xmlDoc, "/"+NODE_SYSADMIN_UI+"/"+NODE_COLOR_SCHEME+"/"+NODE_PAUSED, ColorToString(_colorPaused)));
-					_colorPausing = StringToColor(Generic.Util.GetXmlNodeData(xmlDoc, "/"+NODE_SYSADMIN_UI+"/"+NODE_COLOR_SCHEME+"/"+NODE_PAUSING, ColorToString(_colorPausing)));
-					_colorError = StringToColor(Generic.Util.GetXmlNodeData(xmlDoc, "/"+NODE_SYSADMIN_UI+"/"+NODE_COLOR_SCHEME+"/"+NODE_ERROR, ColorToString(_colorError)));
+					_lang = Util.GetXmlNodeData(xmlDoc, "/"+NODE_SYSADMIN_UI+"/"+NODE_LANGUAGE, @"");
+					_colorIdle = StringToColor(Util.GetXmlNodeData(xmlDoc, "/"+NODE_SYSADMIN_UI+"/"+NODE_COLOR_SCHEME+"/"+NODE_IDLE, ColorToString(_colorIdle)));
+					_colorStopping = StringToColor(Util.GetXmlNodeData(xmlDoc, "/"+NODE_SYSADMIN_UI+"/"+NODE_COLOR_SCHEME+"/"+NODE_STOPPING, ColorToString(_colorStopping)));
+					_colorPreprosess = StringToColor(Util.GetXmlNodeData(xmlDoc, "/"+NODE_SYSADMIN_UI+"/"+NODE_COLOR_SCHEME+"/"+NODE_PREPROCESS, ColorToString(_colorPreprosess)));
+					_colorStarting = StringToColor(Util.GetXmlNodeData(xmlDoc, "/"+NODE_SYSADMIN_UI+"/"+NODE_COLOR_SCHEME+"/"+NODE_STARTING, ColorToString(_colorStarting)));
+					_colorRunning = StringToColor(Util.GetXmlNodeData(xmlDoc, "/"+NODE_SYSADMIN_UI+"/"+NODE_COLOR_SCHEME+"/"+NODE_RUNNING, ColorToString(_colorRunning)));
+					_colorPaused = StringToColor(Util.GetXmlNodeData(xmlDoc, "/"+NODE_SYSADMIN_UI+"/"+NODE_COLOR_SCHEME+"/"+NODE_PAUSED, ColorToString(_colorPaused)));
+					_colorPausing = StringToColor(Util.GetXmlNodeData(xmlDoc, "/"+NODE_SYSADMIN_UI+"/"+NODE_COLOR_SCHEME+"/"+NODE_PAUSING, ColorToString(_colorPausing)));
+					_colorError = StringToColor(Util.GetXmlNodeData(xmlDoc, "/"+NODE_SYSADMIN_UI+"/"+NODE_COLOR_SCHEME+"/"+NODE_ERROR, ColorToString(_colorError)));
 
 					// On an exception, fields assigned before the failure keep their loaded values
 					// and the rest keep their defaults.
@@ -103,8 +103,8 @@ namespace FenviVo.Grabber
 				}
 				catch(Exception e)
 				{
-					Generic.Logger.WriteLog(e.Message, 1);
-					Generic.Logger.WriteLog(e.StackTrace, 1);
+					Logger.WriteLog(e.Message, Logger.LOG_ERRORS);
+					Logger.WriteLog(e.StackTrace, Logger.LOG_ERRORS);
 				}
 			}
 
@@ -167,8 +167,8 @@ namespace FenviVo.Grabber
 			}
 			catch(Exception e)
 			{
-				Generic.Logger.WriteLog(e.Message, 1);
-				Generic.Logger.WriteLog(e.StackTrace, 1);
+				Logger.WriteLog(e.Message, Logger.LOG_ERRORS);
+				Logger.WriteLog(e.StackTrace, Logger.LOG_ERRORS);
 			}
 
 			return retVal;
@@ -184,8 +184,8 @@ namespace FenviVo.Grabber
 			}
 			catch(Exception e)
 			{
-				Generic.Logger.WriteLog(e.Message, 1);
-				Generic.Logger.WriteLog(e.StackTrace, 1);
+				Logger.WriteLog(e.Message, Logger.LOG_ERRORS);
+				Logger.WriteLog(e.StackTrace, Logger.LOG_ERRORS);
 			}
 
 			return retVal;
@@ -201,7 +201,7 @@ namespace FenviVo.Grabber
 			}
 			set
 			{
-				if(!Generic.Util.IsStringEmpty(value))
+				if(!Util.IsStringEmpty(value))
 				{
 					_lang = value;
 				}

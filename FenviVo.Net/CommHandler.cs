@@ -57,21 +57,17 @@ namespace FenviVo.Net
 
 		protected virtual bool StartThreads()
 		{
-			bool ok = false;
 			this._thrdReceiver = new Thread(new ThreadStart(ReceiverThreadProc));
 			this._thrdReceiver.Priority = ThreadPriority.AboveNormal;
 			this._thrdReceiver.Start();
-			ok = true;
-			return ok;
+			return true;
 		}
 
 		protected virtual bool StopThreads()
 		{
-			bool ok = false;
 			this.NetEventHandler = null;
 			this.ErrorEventHandler = null;
-			ok = true;
-			return ok;
+			return true;
 		}
 
 		protected bool _isActive = false;

@@ -25,10 +25,10 @@ namespace FenviVo.Net
 		public bool ValidateConnectivity()
 		{
 			bool ok = false;
-			Logger.WriteLog(string.Format("validating connectivity: {0}/{1}", this._ep, this._timeout), 8UL);
+			Logger.WriteLog(string.Format("validating connectivity: {0}/{1}", this._ep, this._timeout), Logger.LOG_INET);
 			try
 			{
-                this._server = new TcpListenerEx(IPAddress.Parse("0.0.0.0"), this._ep.Port);
+                this._server = new TcpListenerEx(IPAddress.Any, this._ep.Port);
 				this._server.Start();
 				new Thread(new ThreadStart(this.RequesterProc)).Start();
 				Socket socket = this._server.AcceptSocket();
@@ -41,8 +41,8 @@ namespace FenviVo.Net
 				}
 			} catch (Exception exc)
 			{
-				Logger.WriteLog(exc.Message, 8UL);
-				Logger.WriteLog(exc.StackTrace, 1UL);
+				Logger.WriteLog(exc.Message, Logger.LOG_INET);
+				Logger.WriteLog(exc.StackTrace, Logger.LOG_ERRORS);
 			} finally
 			{
 				try
@@ -53,7 +53,7 @@ namespace FenviVo.Net
 				}
 				this._server = null;
 			}
-			Logger.WriteLog(string.Format("connectivity validation succeeded: {0}", ok), 8UL);
+			Logger.WriteLog(string.Format("connectivity validation succeeded: {0}", ok), Logger.LOG_INET);
 			return ok;
 		}
 

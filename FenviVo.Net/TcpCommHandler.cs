@@ -42,7 +42,7 @@ namespace FenviVo.Net
 
 		protected override void ReceiverThreadProc()
 		{
-			Logger.WriteLog(this.ToString() + "started", 128UL);
+			Logger.WriteLog(this.ToString() + "started", Logger.LOG_THREADS);
 			this._messageAccumulator.Reset();
 			try
 			{
@@ -73,8 +73,8 @@ namespace FenviVo.Net
 				this._messageAccumulator.Reset();
 				if (this._reportErrors)
 				{
-					Logger.WriteLog(this.ToString() + exc.Message, 1UL);
-					Logger.WriteLog(this.ToString() + exc.StackTrace, 1UL);
+					Logger.WriteLog(this.ToString() + exc.Message, Logger.LOG_ERRORS);
+					Logger.WriteLog(this.ToString() + exc.StackTrace, Logger.LOG_ERRORS);
 				}
 			}
 			this._isActive = false;
@@ -84,13 +84,13 @@ namespace FenviVo.Net
 			}
 			catch (Exception exc)
 			{
-				Logger.WriteLog(this.ToString() + exc.Message, 1UL);
-				Logger.WriteLog(this.ToString() + exc.StackTrace, 1UL);
+				Logger.WriteLog(this.ToString() + exc.Message, Logger.LOG_ERRORS);
+				Logger.WriteLog(this.ToString() + exc.StackTrace, Logger.LOG_ERRORS);
 			}
 			if (this._owner != null)
 				this._owner.RemoveFromList(this);
 			this._socket = null;
-			Logger.WriteLog(this.ToString() + "terminated", 128UL);
+			Logger.WriteLog(this.ToString() + "terminated", Logger.LOG_THREADS);
 			GC.Collect();
 		}
 
@@ -105,7 +105,7 @@ namespace FenviVo.Net
 					this._socket = (this._localPort == 0) ? new TcpClientEx() :
 						new TcpClientEx(new IPEndPoint(Dns.GetHostByName(Dns.GetHostName()).AddressList[0], this._localPort));
 					this._socket.Socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Linger, new LingerOption(false, 0));
-					this._socket.Socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, (int)1);
+					this._socket.Socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, 1);
 					this._socket.Connect(this._remoteEP);
 				}
 				if (this._timeToLive != TimeSpan.MaxValue)
@@ -117,8 +117,8 @@ namespace FenviVo.Net
 			}
 			catch (Exception exc)
 			{
-				Logger.WriteLog(this.ToString() + exc.Message, 1UL);
-				Logger.WriteLog(this.ToString() + exc.StackTrace, 1UL);
+				Logger.WriteLog(this.ToString() + exc.Message, Logger.LOG_ERRORS);
+				Logger.WriteLog(this.ToString() + exc.StackTrace, Logger.LOG_ERRORS);
 				if (this._socket != null)
 				{
 					try
@@ -141,7 +141,7 @@ namespace FenviVo.Net
 			this._isActive = false;
 			try 
 			{
-				Logger.WriteLog(this.ToString() + "uninitializing...", 128UL);
+				Logger.WriteLog(this.ToString() + "uninitializing...", Logger.LOG_THREADS);
 				if (this._socket != null)
 				{
 					this._reportErrors = false;
@@ -152,8 +152,8 @@ namespace FenviVo.Net
 					} 
 					catch (Exception exc) 
 					{ 
-						Logger.WriteLog(this.ToString() + exc.Message, 1UL);
-						Logger.WriteLog(this.ToString() + exc.StackTrace, 1UL);
+						Logger.WriteLog(this.ToString() + exc.Message, Logger.LOG_ERRORS);
+						Logger.WriteLog(this.ToString() + exc.StackTrace, Logger.LOG_ERRORS);
 					}
 					try 
 					{ 
@@ -161,8 +161,8 @@ namespace FenviVo.Net
 					} 
 					catch (Exception exc) 
 					{ 
-						Logger.WriteLog(this.ToString() + exc.Message, 1UL);
-						Logger.WriteLog(this.ToString() + exc.StackTrace, 1UL);
+						Logger.WriteLog(this.ToString() + exc.Message, Logger.LOG_ERRORS);
+						Logger.WriteLog(this.ToString() + exc.StackTrace, Logger.LOG_ERRORS);
 					}
 					this._socket = null;
 				}
@@ -171,10 +171,10 @@ namespace FenviVo.Net
 			} 
 			catch (Exception exc)
 			{
-				Logger.WriteLog(this.ToString() + exc.Message, 1UL);
-				Logger.WriteLog(this.ToString() + exc.StackTrace, 1UL);
+				Logger.WriteLog(this.ToString() + exc.Message, Logger.LOG_ERRORS);
+				Logger.WriteLog(this.ToString() + exc.StackTrace, Logger.LOG_ERRORS);
 			}
-			Logger.WriteLog(this.ToString() + "uninitialized", 128UL);
+			Logger.WriteLog(this.ToString() + "uninitialized", Logger.LOG_THREADS);
 			return ok;
 		}
 
@@ -194,8 +194,8 @@ namespace FenviVo.Net
 					this._socket.GetStream().Flush();
 					Logger.WriteLog(this.ToString() + string.Format("sent {0} B within {1} ms to {2}", 
 						dataToSend.Length, 
-						(double)(DateTime.Now.Subtract(time).TotalMilliseconds), 
-						this._remoteEP), 2UL);
+						DateTime.Now.Subtract(time).TotalMilliseconds, 
+						this._remoteEP), Logger.LOG_NET);
 					this._lastSendReceiveOccuredAt = DateTime.Now;
 					ok = true;
 				}
@@ -204,8 +204,8 @@ namespace FenviVo.Net
 					this._isActive = false;
 					if (this._reportErrors)
 					{
-						Logger.WriteLog(this.ToString() + exc.Message, 1UL);
-						Logger.WriteLog(this.ToString() + exc.StackTrace, 1UL);
+						Logger.WriteLog(this.ToString() + exc.Message, Logger.LOG_ERRORS);
+						Logger.WriteLog(this.ToString() + exc.StackTrace, Logger.LOG_ERRORS);
 					}
 				}
 			}
@@ -228,30 +228,30 @@ namespace FenviVo.Net
 
 		public override bool JoinMulticastGroup(IPAddress multicastAddr)
 		{
-			Logger.WriteLog(this.ToString() + "IGMP insupported", 1UL);
+			Logger.WriteLog(this.ToString() + "IGMP insupported", Logger.LOG_ERRORS);
 			return false;
 		}
 
 		public override bool JoinMulticastGroup(int ifindex, IPAddress multicastAddr)
 		{
-			Logger.WriteLog(this.ToString() + "IGMP insupported", 1UL);
+			Logger.WriteLog(this.ToString() + "IGMP insupported", Logger.LOG_ERRORS);
 			return false;
 		}
 
 		public override bool JoinMulticastGroup(IPAddress multicastAddr, int timeToLive)
 		{
-			Logger.WriteLog(this.ToString() + "IGMP insupported", 1UL);
+			Logger.WriteLog(this.ToString() + "IGMP insupported", Logger.LOG_ERRORS);
 			return false;
 		}
 
 		public override void DropMulticastGroup(IPAddress multicastAddr)
 		{
-			Logger.WriteLog(this.ToString() + "IGMP insupported", 1UL);
+			Logger.WriteLog(this.ToString() + "IGMP insupported", Logger.LOG_ERRORS);
 		}
 
 		public override void DropMulticastGroup(IPAddress multicastAddr, int ifindex)
 		{
-			Logger.WriteLog(this.ToString() + "IGMP insupported", 1UL);
+			Logger.WriteLog(this.ToString() + "IGMP insupported", Logger.LOG_ERRORS);
 		}
 	}
 }

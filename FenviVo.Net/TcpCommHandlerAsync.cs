@@ -69,8 +69,8 @@ namespace FenviVo.Net
 				this._messageAccumulator.Reset();
 				if (this._reportErrors)
 				{
-					Logger.WriteLog(this.ToString() + exc.Message, 1UL);
-					Logger.WriteLog(this.ToString() + exc.StackTrace, 1UL);
+					Logger.WriteLog(this.ToString() + exc.Message, Logger.LOG_ERRORS);
+					Logger.WriteLog(this.ToString() + exc.StackTrace, Logger.LOG_ERRORS);
 				}
 				this._isActive = false;
 				try
@@ -79,13 +79,13 @@ namespace FenviVo.Net
 				}
 				catch (Exception closeExc)
 				{
-					Logger.WriteLog(this.ToString() + closeExc.Message, 1UL);
-					Logger.WriteLog(this.ToString() + closeExc.StackTrace, 1UL);
+					Logger.WriteLog(this.ToString() + closeExc.Message, Logger.LOG_ERRORS);
+					Logger.WriteLog(this.ToString() + closeExc.StackTrace, Logger.LOG_ERRORS);
 				}
 				if (this._owner != null)
 					this._owner.RemoveFromList(this);
 				this._socket = null;
-				Logger.WriteLog(this.ToString() + "terminated", 128UL);
+				Logger.WriteLog(this.ToString() + "terminated", Logger.LOG_THREADS);
 			}
 		}
 
@@ -111,7 +111,7 @@ namespace FenviVo.Net
 					this._socket = (this._localPort == 0) ? new TcpClientEx() :
 						new TcpClientEx(new IPEndPoint(Dns.GetHostByName(Dns.GetHostName()).AddressList[0], this._localPort));
 					this._socket.Socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Linger, new LingerOption(false, 0));
-					this._socket.Socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, (int)1);
+					this._socket.Socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, 1);
 					this._socket.Connect(this._remoteEP);
 				}
 				if (this._timeToLive != TimeSpan.MaxValue)
@@ -123,8 +123,8 @@ namespace FenviVo.Net
 			}
 			catch (Exception exc)
 			{
-				Logger.WriteLog(this.ToString() + exc.Message, 1UL);
-				Logger.WriteLog(this.ToString() + exc.StackTrace, 1UL);
+				Logger.WriteLog(this.ToString() + exc.Message, Logger.LOG_ERRORS);
+				Logger.WriteLog(this.ToString() + exc.StackTrace, Logger.LOG_ERRORS);
 				if (this._socket != null)
 				{
 					try
@@ -147,7 +147,7 @@ namespace FenviVo.Net
 			this._isActive = false;
 			try 
 			{
-				Logger.WriteLog(this.ToString() + "uninitializing...", 128UL);
+				Logger.WriteLog(this.ToString() + "uninitializing...", Logger.LOG_THREADS);
 				if (this._socket != null)
 				{
 					this._reportErrors = false;
@@ -158,8 +158,8 @@ namespace FenviVo.Net
 					} 
 					catch (Exception exc) 
 					{ 
-						Logger.WriteLog(this.ToString() + exc.Message, 1UL);
-						Logger.WriteLog(this.ToString() + exc.StackTrace, 1UL);
+						Logger.WriteLog(this.ToString() + exc.Message, Logger.LOG_ERRORS);
+						Logger.WriteLog(this.ToString() + exc.StackTrace, Logger.LOG_ERRORS);
 					}
 					try 
 					{ 
@@ -167,8 +167,8 @@ namespace FenviVo.Net
 					} 
 					catch (Exception exc) 
 					{ 
-						Logger.WriteLog(this.ToString() + exc.Message, 1UL);
-						Logger.WriteLog(this.ToString() + exc.StackTrace, 1UL);
+						Logger.WriteLog(this.ToString() + exc.Message, Logger.LOG_ERRORS);
+						Logger.WriteLog(this.ToString() + exc.StackTrace, Logger.LOG_ERRORS);
 					}
 					this._socket = null;
 				}
@@ -176,10 +176,10 @@ namespace FenviVo.Net
 			} 
 			catch (Exception exc)
 			{
-				Logger.WriteLog(this.ToString() + exc.Message, 1UL);
-				Logger.WriteLog(this.ToString() + exc.StackTrace, 1UL);
+				Logger.WriteLog(this.ToString() + exc.Message, Logger.LOG_ERRORS);
+				Logger.WriteLog(this.ToString() + exc.StackTrace, Logger.LOG_ERRORS);
 			}
-			Logger.WriteLog(this.ToString() + "uninitialized", 128UL);
+			Logger.WriteLog(this.ToString() + "uninitialized", Logger.LOG_THREADS);
 			return ok;
 		}
 
@@ -202,8 +202,8 @@ namespace FenviVo.Net
 			}
 			catch (Exception exc)
 			{
-				Logger.WriteLog(this.ToString() + exc.Message, 1UL);
-				Logger.WriteLog(this.ToString() + exc.StackTrace, 1UL);
+				Logger.WriteLog(this.ToString() + exc.Message, Logger.LOG_ERRORS);
+				Logger.WriteLog(this.ToString() + exc.StackTrace, Logger.LOG_ERRORS);
 				// a failed send closes the handler, as a failed Send does, and lets the next Send answer
 				this.UnInit();
 				this._ready.Set();
@@ -232,8 +232,8 @@ namespace FenviVo.Net
 					this._isActive = false;
 					if (this._reportErrors)
 					{
-						Logger.WriteLog(this.ToString() + exc.Message, 1UL);
-						Logger.WriteLog(this.ToString() + exc.StackTrace, 1UL);
+						Logger.WriteLog(this.ToString() + exc.Message, Logger.LOG_ERRORS);
+						Logger.WriteLog(this.ToString() + exc.StackTrace, Logger.LOG_ERRORS);
 					}
 					this.UnInit();
 					this._ready.Set();
@@ -260,30 +260,30 @@ namespace FenviVo.Net
 
 		public override bool JoinMulticastGroup(IPAddress multicastAddr)
 		{
-			Logger.WriteLog(this.ToString() + "IGMP insupported", 1UL);
+			Logger.WriteLog(this.ToString() + "IGMP insupported", Logger.LOG_ERRORS);
 			return false;
 		}
 
 		public override bool JoinMulticastGroup(int ifindex, IPAddress multicastAddr)
 		{
-			Logger.WriteLog(this.ToString() + "IGMP insupported", 1UL);
+			Logger.WriteLog(this.ToString() + "IGMP insupported", Logger.LOG_ERRORS);
 			return false;
 		}
 
 		public override bool JoinMulticastGroup(IPAddress multicastAddr, int timeToLive)
 		{
-			Logger.WriteLog(this.ToString() + "IGMP insupported", 1UL);
+			Logger.WriteLog(this.ToString() + "IGMP insupported", Logger.LOG_ERRORS);
 			return false;
 		}
 
 		public override void DropMulticastGroup(IPAddress multicastAddr)
 		{
-			Logger.WriteLog(this.ToString() + "IGMP insupported", 1UL);
+			Logger.WriteLog(this.ToString() + "IGMP insupported", Logger.LOG_ERRORS);
 		}
 
 		public override void DropMulticastGroup(IPAddress multicastAddr, int ifindex)
 		{
-			Logger.WriteLog(this.ToString() + "IGMP insupported", 1UL);
+			Logger.WriteLog(this.ToString() + "IGMP insupported", Logger.LOG_ERRORS);
 		}
 	}
 }

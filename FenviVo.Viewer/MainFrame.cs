@@ -478,7 +478,7 @@ namespace FenviVo.Viewer
 						{
 							_notifier.Popup(
 								new Notification(string.Format("{0}\n({1})", LanguagePack.getInstance().getEntry(_settings.Language).getEntry("invalid_file"),
-								_file.LastIndexOf("\\") >=0 ? _file.Substring(_file.LastIndexOf("\\")+1, _file.Length-_file.LastIndexOf("\\")-1) : _file), 5000, Notification.eType.tError));
+								_file.LastIndexOf("\\") >=0 ? _file.Substring(_file.LastIndexOf("\\")+1, _file.Length-_file.LastIndexOf("\\")-1) : _file), Notification.DEFAULT_DURATION, Notification.eType.tError));
 						}
 					}
 					else
@@ -486,7 +486,7 @@ namespace FenviVo.Viewer
 						_notifier.Popup(
 							new Notification(string.Format("{0}\n({1})",
 							LanguagePack.getInstance().getEntry(_settings.Language).getEntry("incompatible_file_format_upgrade"),
-							_file.LastIndexOf("\\") >=0 ? _file.Substring(_file.LastIndexOf("\\")+1, _file.Length-_file.LastIndexOf("\\")-1) : _file), 5000, Notification.eType.tError));
+							_file.LastIndexOf("\\") >=0 ? _file.Substring(_file.LastIndexOf("\\")+1, _file.Length-_file.LastIndexOf("\\")-1) : _file), Notification.DEFAULT_DURATION, Notification.eType.tError));
 					}
 				}
 			}
@@ -629,9 +629,8 @@ namespace FenviVo.Viewer
 							}
 						}
 					}
-					catch(Exception ex)
+					catch(Exception)
 					{
-						ex = ex;
 					}
 				}
 			}
@@ -755,9 +754,8 @@ namespace FenviVo.Viewer
 					// shown in local time.
 					_statusBarPanelDate.Text = String.Format("{0}", TimeZone.CurrentTimeZone.ToLocalTime(_reader.CreationTime.Add(TimeSpan.FromSeconds((((_reader.CurrentFrame - _reader.ReadAudioFrames))/(double) _reader.FrameRate)))));
 				}
-				catch(Exception ex)
+				catch(Exception)
 				{
-					ex = ex;
 				}
 			}
 			else
