@@ -29,8 +29,8 @@ namespace FenviVo.Common
 
 			_language = language;
 			_version	= version;
-			_product	= Common.LanguagePack.getInstance().getEntry( _language ).getEntry( @"app" );
-			Text		= Common.LanguagePack.getInstance().getEntry( _language ).getEntry( @"about" );
+			_product	= LanguagePack.getInstance().getEntry( _language ).getEntry( @"app" );
+			Text		= LanguagePack.getInstance().getEntry( _language ).getEntry( @"about" );
 		}
 
 		/// <summary>
@@ -153,16 +153,16 @@ namespace FenviVo.Common
 			}
 
 			_lblProduct.Text			= String.Format( "{0} {1}.{2}", _product, _version.Major, _version.Minor );
-			_lblProductLabel.Text		= Common.LanguagePack.getInstance().getEntry( _language ).getEntry( @"product" );
-			_lblHomepageLink.Text		= Common.LanguagePack.getInstance().getEntry( _language ).getEntry( @"home_url" );
-			_btnOk.Text					= Common.LanguagePack.getInstance().getEntry( _language ).getEntry( @"ok" );
+			_lblProductLabel.Text		= LanguagePack.getInstance().getEntry( _language ).getEntry( @"product" );
+			_lblHomepageLink.Text		= LanguagePack.getInstance().getEntry( _language ).getEntry( @"home_url" );
+			_btnOk.Text					= LanguagePack.getInstance().getEntry( _language ).getEntry( @"ok" );
 		}
 
 		private void OnHomePageLinkClick( object sender, LinkLabelLinkClickedEventArgs e )
 		{
 			try
 			{
-				System.Diagnostics.Process.Start( Common.LanguagePack.getInstance().getEntry( _language ).getEntry( @"home_url" ) );
+				System.Diagnostics.Process.Start( LanguagePack.getInstance().getEntry( _language ).getEntry( @"home_url" ) );
 			}
 			catch( Exception )
 			{			

@@ -40,7 +40,7 @@ namespace FenviVo.Common
 		private int					_freeServiceDays = 7;
 		private UserInfo.eServiceType _initialServiceType = UserInfo.eServiceType.basic;
 		
-		private Common.eTransport	_mediaTransport = Common.eTransport.tcp;
+		private eTransport	_mediaTransport = eTransport.tcp;
 
 		private string				_loggerUrl = "";
 
@@ -224,7 +224,7 @@ namespace FenviVo.Common
 				// as they are.
 				_initialServiceType			= (UserInfo.eServiceType)Util.GetXmlNodeData(doc, "/presence_server/service_type", (byte)0);
 
-				_mediaTransport				= (Common.eTransport)Util.GetXmlNodeData(doc, "/presence_server/media_transport", (byte)0);
+				_mediaTransport				= (eTransport)Util.GetXmlNodeData(doc, "/presence_server/media_transport", (byte)0);
 			
 				_loggerUrl					= Util.GetXmlNodeData(doc, "/presence_server/logger_url", "");
 				_authoriserUrl				= Util.GetXmlNodeData(doc, "/presence_server/authoriser_url", "");
@@ -582,7 +582,7 @@ namespace FenviVo.Common
 			}
 		}
 
-		public Common.eTransport MediaTransport
+		public eTransport MediaTransport
 		{
 			get { return _mediaTransport; }
 

@@ -98,8 +98,6 @@ namespace FenviVo.Common
 					finally { writer.Close(); }
 					_isModified = false;
 				}
-				else
-					res = false;
 			}
 			catch (Exception ex)
 			{

@@ -50,8 +50,6 @@ namespace FenviVo.Common
 		/// </summary>
 		protected bool Resolve()
 		{
-			bool res = true;
-
 			try
 			{
 				XmlDocument xmlIP = new XmlDocument();
@@ -65,7 +63,6 @@ namespace FenviVo.Common
 					this._ip[i] = new IPEndPoint(ip[i], int.Parse(Util.GetXmlNodeData(server, _server + "/ip/port")));
 					Logger.WriteLog(string.Format("IP resolver {0}: resolved - {1}", _server, this._ip[i]), Logger.LOG_INET);
 				}
-				res = true;
 			}
 			catch (Exception ex)
 			{
@@ -73,14 +70,14 @@ namespace FenviVo.Common
 				Logger.WriteLog(ex.StackTrace, Logger.LOG_ERRORS);
 				try
 				{
-					this._ip = new IPEndPoint[]{new IPEndPoint(Dns.GetHostByName("127.0.0.1").AddressList[0], 1234)};
+					this._ip = new IPEndPoint[]{new IPEndPoint(IPAddress.Loopback, 1234)};
 				}
 				catch (Exception)
 				{
 				}
 			}
 			
-			return res;
+			return true;
 		}
 
 		public IPEndPoint[] IP

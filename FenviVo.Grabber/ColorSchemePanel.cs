@@ -309,7 +309,7 @@ namespace FenviVo.Grabber
 		{
 		}
 
-		private void HandleUIEvent(FenviVo.Events.UIEventArgs e)
+		private void HandleUIEvent(UIEventArgs e)
 		{
 		}
 

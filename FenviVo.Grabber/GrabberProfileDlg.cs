@@ -90,16 +90,15 @@ namespace FenviVo.Grabber
 			_sliderCaptureDuration.Maximum = 240;
 			_sliderCaptureDuration.Minimum = 1;
 			_sliderCaptureDuration.Value   = _grabber.Profile.MotionSettings.CaptureLength;
-			_sliderCaptureDuration.Enabled = _grabber.Profile.MotionSettings.NotifyOnMotion && _grabControl.IsMotionDetectionAllowed;
-			// This overwrites the line above. The duration slider is enabled only when detection
-			// is on, detection is allowed, and capture-on-motion is checked.
+			// The duration slider is enabled only when detection is on, detection is allowed, and
+			// capture-on-motion is checked.
 			_sliderCaptureDuration.Enabled = _chkMotionDetection.Checked && _grabControl.IsMotionDetectionAllowed && _chkCaptureOnMotion.Checked;
 			// This runs while _isAdjusting is still true, so it only refreshes the slider labels;
 			// the Ok button is left unchanged.
 			SetModified(true);
 			_isAdjusting = false;
 
-			_grabber.StateEventHandler+=new FenviVo.Grabber.GrabberStateEventHandler(OnGrabberStateEvent);
+			_grabber.StateEventHandler+=new GrabberStateEventHandler(OnGrabberStateEvent);
 			// Replays the current state once, so the controls match the grabber before any state
 			// event arrives.
 			OnGrabberStateEvent(this, new GrabberStateEventArgs(_grabber.Profile.Mode, _grabber.State));
@@ -132,7 +131,7 @@ namespace FenviVo.Grabber
 			{
 				// Unsubscribes from the grabber's state events so the grabber no longer keeps this
 				// form alive or calls into it after disposal.
-				_grabber.StateEventHandler-=new FenviVo.Grabber.GrabberStateEventHandler(OnGrabberStateEvent);
+				_grabber.StateEventHandler-=new GrabberStateEventHandler(OnGrabberStateEvent);
 				if (components != null) 
 				{
 					components.Dispose();

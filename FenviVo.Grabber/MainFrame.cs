@@ -210,7 +210,7 @@ namespace FenviVo.Grabber
             { 
                 // Failures to open the browser are shown as an error popup instead of being
                 // thrown.
-                ProcessUICallbackEvent(new FenviVo.Events.UICallbackEventArgs(UICallbackEventArgs.eType.NOTIFICATION_MESSAGE, new Notification(ex.Message, Notification.eType.tError)));
+                ProcessUICallbackEvent(new UICallbackEventArgs(UICallbackEventArgs.eType.NOTIFICATION_MESSAGE, new Notification(ex.Message, Notification.eType.tError)));
             }
         }
 
@@ -325,7 +325,7 @@ namespace FenviVo.Grabber
                     if (null != _grabControl)
                     {
 		            _grabControl.ConnectivityChanged -= new ConnectivityEventHandler(this.OnConnectivityChanged);
-                    _grabControl.UIReflectionRequired -= new FenviVo.Events.UICallbackEventHandler(this.OnUICallbackEvent);
+                    _grabControl.UIReflectionRequired -= new UICallbackEventHandler(this.OnUICallbackEvent);
 					
 					_grabControl.StopScheduledTasks();
 	
@@ -570,9 +570,9 @@ namespace FenviVo.Grabber
         {
             try
             {
-                if (e is FenviVo.Events.UICallbackEventArgs)
+                if (e is UICallbackEventArgs)
                 {
-                    FenviVo.Events.UICallbackEventArgs ucea = (FenviVo.Events.UICallbackEventArgs)e;
+                    UICallbackEventArgs ucea = (UICallbackEventArgs)e;
 
                     switch (ucea.Type)
                     {
@@ -683,7 +683,7 @@ namespace FenviVo.Grabber
                                                 if (0 <= g.ID)
                                                 {
                                                     GrabberPanel panel = new GrabberPanel(this, _grabControl, g);
-                                                    panel.UIReflectionRequired += new FenviVo.Events.UICallbackEventHandler(this.OnUICallbackEvent);
+                                                    panel.UIReflectionRequired += new UICallbackEventHandler(this.OnUICallbackEvent);
                                                     panel.Dock = DockStyle.Fill;
                                                     TabPage page = new TabPage(g.Profile.Alias);
                                                     page.BackColor = this.BackColor;
@@ -707,7 +707,7 @@ namespace FenviVo.Grabber
                                             // The "no camera" text is also raised as an info
                                             // popup, so the user sees it even while the window is
                                             // hidden.
-                                            ProcessUICallbackEvent(new FenviVo.Events.UICallbackEventArgs(UICallbackEventArgs.eType.NOTIFICATION_MESSAGE, new Notification(_lblMessage.Text, Notification.eType.tInfo)));
+                                            ProcessUICallbackEvent(new UICallbackEventArgs(UICallbackEventArgs.eType.NOTIFICATION_MESSAGE, new Notification(_lblMessage.Text, Notification.eType.tInfo)));
                                         }
 
                                         // The tooltip is refreshed from the live scheduler flag
@@ -785,9 +785,9 @@ namespace FenviVo.Grabber
                     }
                     return;
                 }
-                if (e is FenviVo.Net.ConnectivityEventArgs)
+                if (e is ConnectivityEventArgs)
                 {
-                    FenviVo.Net.ConnectivityEventArgs cea = (FenviVo.Net.ConnectivityEventArgs)e;
+                    ConnectivityEventArgs cea = (ConnectivityEventArgs)e;
 
                     // The icon is chosen by the numeric value of Level. The array order high, med,
                     // low, none must match that enum.
@@ -895,7 +895,7 @@ namespace FenviVo.Grabber
 
             _grabControl = GrabControl.GetInstance();
             _grabControl.ConnectivityChanged += new ConnectivityEventHandler(this.OnConnectivityChanged);
-            _grabControl.UIReflectionRequired += new FenviVo.Events.UICallbackEventHandler(this.OnUICallbackEvent);
+            _grabControl.UIReflectionRequired += new UICallbackEventHandler(this.OnUICallbackEvent);
 			
 			//Init UI settings (to cover n UISettings and 1 GrabControl case)
 			_grabControl.Settings.Language = _settings.Language;
@@ -951,7 +951,7 @@ namespace FenviVo.Grabber
             }
             catch (System.Exception ex)
             {
-                ProcessUICallbackEvent(new FenviVo.Events.UICallbackEventArgs(UICallbackEventArgs.eType.NOTIFICATION_MESSAGE, new Notification(ex.Message, Notification.eType.tError)));
+                ProcessUICallbackEvent(new UICallbackEventArgs(UICallbackEventArgs.eType.NOTIFICATION_MESSAGE, new Notification(ex.Message, Notification.eType.tError)));
             }
         }
 
@@ -963,7 +963,7 @@ namespace FenviVo.Grabber
             }
             catch (System.Exception ex)
             {
-                ProcessUICallbackEvent(new FenviVo.Events.UICallbackEventArgs(UICallbackEventArgs.eType.NOTIFICATION_MESSAGE, new Notification(ex.Message, Notification.eType.tError)));
+                ProcessUICallbackEvent(new UICallbackEventArgs(UICallbackEventArgs.eType.NOTIFICATION_MESSAGE, new Notification(ex.Message, Notification.eType.tError)));
             }
         }
 
@@ -995,7 +995,7 @@ namespace FenviVo.Grabber
             }
             catch (System.Exception ex)
             {
-                ProcessUICallbackEvent(new FenviVo.Events.UICallbackEventArgs(UICallbackEventArgs.eType.NOTIFICATION_MESSAGE, new Notification(ex.Message, Notification.eType.tError)));
+                ProcessUICallbackEvent(new UICallbackEventArgs(UICallbackEventArgs.eType.NOTIFICATION_MESSAGE, new Notification(ex.Message, Notification.eType.tError)));
             }
         }
 
@@ -1030,7 +1030,7 @@ namespace FenviVo.Grabber
             }
             catch (System.Exception ex)
             {
-                ProcessUICallbackEvent(new FenviVo.Events.UICallbackEventArgs(UICallbackEventArgs.eType.NOTIFICATION_MESSAGE, new Notification(ex.Message, Notification.eType.tError)));
+                ProcessUICallbackEvent(new UICallbackEventArgs(UICallbackEventArgs.eType.NOTIFICATION_MESSAGE, new Notification(ex.Message, Notification.eType.tError)));
             }
         }
 

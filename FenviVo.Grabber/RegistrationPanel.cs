@@ -472,7 +472,6 @@ namespace FenviVo.Grabber
 		/// </summary>
 		public void SetEnabledMode(bool enable)
 		{
-			_groupBoxRegistration.Enabled = enable;
 			_lblLogin.Enabled = enable;
 			_txtLogin.Enabled = enable;
 			_txtPassword.Enabled = enable;
@@ -495,9 +494,8 @@ namespace FenviVo.Grabber
 			_txtAuthLogin.Enabled = enable;
 			_txtAuthPassword.Enabled = enable;
 			_lblAuthPassword.Enabled = enable;
-			// This last assignment overrides the first one. The registration group stays disabled
-			// whenever the language setting is "vi", even when enable is true, so only sign-in
-			// remains available in that language.
+			// The registration group stays disabled whenever the language setting is "vi", even
+			// when enable is true, so only sign-in remains available in that language.
 			_groupBoxRegistration.Enabled = enable && !"vi".Equals(_mainFrame.Settings.Language);
 		}
 

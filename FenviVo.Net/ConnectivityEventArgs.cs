@@ -12,10 +12,10 @@ namespace FenviVo.Net
 			lNone
 		}
 
-		private ConnectivityEventArgs.eLevel _level = ConnectivityEventArgs.eLevel.lNone;
+		private eLevel _level = eLevel.lNone;
 		private int _halfRoundtrip = 0;
 
-		public ConnectivityEventArgs(ConnectivityEventArgs.eLevel level, int halfRoundtrip)
+		public ConnectivityEventArgs(eLevel level, int halfRoundtrip)
 		{
 			this._level = level;
 			this._halfRoundtrip = halfRoundtrip;
@@ -26,19 +26,19 @@ namespace FenviVo.Net
 			this._halfRoundtrip = halfRoundtrip;
 		}
 
-		private ConnectivityEventArgs.eLevel TimeToLevel(int halfRoundtrip) 
+		private eLevel TimeToLevel(int halfRoundtrip) 
 		{
-			ConnectivityEventArgs.eLevel level = ConnectivityEventArgs.eLevel.lNone;
+			eLevel level = eLevel.lNone;
 			if (halfRoundtrip < 300)
-				level = ConnectivityEventArgs.eLevel.lHigh;
+				level = eLevel.lHigh;
 			else if (halfRoundtrip >= 300 && halfRoundtrip < 600)
-				level = ConnectivityEventArgs.eLevel.lMedium;
+				level = eLevel.lMedium;
 			else if (halfRoundtrip >= 600 && halfRoundtrip < 900)
-				level = ConnectivityEventArgs.eLevel.lLow;
+				level = eLevel.lLow;
 			return level;
 		}
 
-		public ConnectivityEventArgs.eLevel Level
+		public eLevel Level
 		{
 			get { return this._level; }
 		}

@@ -1,6 +1,5 @@
 using System;
 using System.Net;
-using FenviVo.Net;
 using FenviVo.Generic;
 using FenviVo.Events;
 

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Text;
 using System.Net;
 using System.Net.Sockets;
-using FenviVo.Net;
 using System.Runtime.CompilerServices;
 using FenviVo.Generic;
 using FenviVo.Events;

@@ -3,7 +3,6 @@ using System.Threading;
 using System.Text;
 using System.Net;
 using System.Net.Sockets;
-using FenviVo.Net;
 using System.Runtime.CompilerServices;
 using FenviVo.Generic;
 using FenviVo.Events;

@@ -685,13 +685,13 @@ namespace FenviVo.Viewer
 				case eFrameFormat.jpeg2000:
 				case eFrameFormat.png:
 				{
-					Image image = FenviVo.Generic.Util.ByteArray2Image(frame.Data);
+					Image image = Util.ByteArray2Image(frame.Data);
 
 					if (image == null)
 						return false;
 
 					// Each image is scaled to the renderer size before it is shown.
-					_renderer.SetImage(FenviVo.Generic.Util.Scale(image, _renderer.Width, _renderer.Height));
+					_renderer.SetImage(Util.Scale(image, _renderer.Width, _renderer.Height));
 
 					// Update slider value and status, on the window's thread
 					MethodInvoker showPosition = delegate
@@ -775,7 +775,7 @@ namespace FenviVo.Viewer
 							_statusBarPanelForwardRewindCoef.Text = "";
 							break;
 						case HIGH_FORWARD_REWIND_COEF:
-							_statusBarPanelForwardRewindCoef.Text = FenviVo.Common.LanguagePack.getInstance().getEntry(
+							_statusBarPanelForwardRewindCoef.Text = LanguagePack.getInstance().getEntry(
 								_settings.Language).getEntry("high");
 							break;
 					}
