@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
@@ -67,37 +66,6 @@ namespace FenviVo.Common
 		public static Image ScaleImage(Image img, int size)
 		{
 			return Util.Scale(img, size, size);
-		}
-	}
-
-	/// <summary>
-	/// Orders languages by their labels.
-	/// </summary>
-	public class LanguageComparer : IComparer
-	{
-		public int Compare(object x, object y)
-		{
-			return string.Compare(((Language)x).getLabel(), ((Language)y).getLabel(), StringComparison.CurrentCulture);
-		}
-	}
-
-	public class SystemDefinitions
-	{
-		/// <summary>
-		/// Opens .lsm files with the Viewer beside the running program, where the registry allows.
-		/// </summary>
-		public static void CreateMediaFileAssosiation()
-		{
-			try
-			{
-				Microsoft.Win32.RegistryKey classes = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\Classes");
-				classes.CreateSubKey(".lsm").SetValue("", "FenviVo.Media");
-				classes.CreateSubKey(@"FenviVo.Media\shell\open\command").SetValue("", string.Format("\"{0}\\FenviVo.Viewer.exe\" \"%1\"", Util.WorkingDir));
-			}
-			catch (Exception ex)
-			{
-				Logger.WriteLog(ex.Message, Logger.LOG_ERRORS);
-			}
 		}
 	}
 }

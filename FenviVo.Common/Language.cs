@@ -171,4 +171,15 @@ namespace FenviVo.Common
 
         private static LanguagePack _this = null;
     }
+
+	/// <summary>
+	/// Orders languages by their labels.
+	/// </summary>
+	public class LanguageComparer : IComparer
+	{
+		public int Compare(object x, object y)
+		{
+			return string.Compare(((Language)x).getLabel(), ((Language)y).getLabel(), StringComparison.CurrentCulture);
+		}
+	}
 }
