@@ -292,12 +292,12 @@ namespace FenviVo.Grabber
 
 			_statusBarPanelSchedulerState = new StatusBarPanel();
 			_statusBarPanelSchedulerState.AutoSize = StatusBarPanelAutoSize.Contents;
-			_statusBarPanelSchedulerState.Icon = _iconSchedulerState[1];
+			_statusBarPanelSchedulerState.Icon = _iconSchedulerState[(int)GrabControl.eSchedulerState.Off];
 
 			_statusBarPanelConnectivity = new StatusBarPanel();
 			_statusBarPanelConnectivity.AutoSize = StatusBarPanelAutoSize.Contents;
 			_statusBar.Panels.Add(_statusBarPanelConnectivity);
-			_statusBarPanelConnectivity.Icon = _iconConnectivity[3];
+			_statusBarPanelConnectivity.Icon = _iconConnectivity[(int)ConnectivityEventArgs.eLevel.lNone];
 
 			_statusBar.PanelClick += new StatusBarPanelClickEventHandler(OnStatusBarPanelClick);
 			_statusBar.ShowPanels = true;
