@@ -531,7 +531,7 @@ namespace FenviVo.Grabber
 				// because the main window reads the user from the settings.
 				_mainFrame.Control.Settings.User.Guid = _mainFrame.Control.Settings.Guid;
 				// A login already carrying the domain, as the stored one filled in, is kept as it is.
-				_mainFrame.Control.Settings.User.Login = _txtLogin.Text.EndsWith("@streaming.example") ? _txtLogin.Text : _txtLogin.Text + "@streaming.example";
+				_mainFrame.Control.Settings.User.Login = WithDomain(_txtLogin.Text);
 				_mainFrame.Control.Settings.User.Password = _txtPassword.Text;
 				_mainFrame.Control.Settings.User.AccessType = (UserInfo.eAccessType)_cmbAccessType.SelectedIndex;
 				_mainFrame.Control.Settings.User.FirstName = _txtFirstName.Text;
@@ -554,11 +554,19 @@ namespace FenviVo.Grabber
 			}
 		}
 
+		/// <summary>
+		/// The login with the service domain, appended unless it is there.
+		/// </summary>
+		private static string WithDomain(string login)
+		{
+			return login.EndsWith("@streaming.example") ? login : login + "@streaming.example";
+		}
+
 		private void Login()
 		{
 			// As in Register, the domain is appended to what the user typed unless it is there. No
 			// check is made here for an empty name or password.
-			_mainFrame.Control.Settings.User.Login = _txtAuthLogin.Text.EndsWith("@streaming.example") ? _txtAuthLogin.Text : _txtAuthLogin.Text + "@streaming.example";
+			_mainFrame.Control.Settings.User.Login = WithDomain(_txtAuthLogin.Text);
 			_mainFrame.Control.Settings.User.Password = _txtAuthPassword.Text;
 			_mainFrame.HandleUIEvent(this, new FenviVo.Events.UIEventArgs(FenviVo.Events.UIEventArgs.eType.LOGIN));
 			SetEnabledMode(false);
